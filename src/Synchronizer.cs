@@ -1,0 +1,56 @@
+using UnityEngine;
+
+public class Synchronizer : MonoBehaviour
+{
+    private static Synchronizer instance = null;
+    public static Synchronizer Instance {
+        get { return instance; }
+    }
+
+    private       bool  initialized = false;
+
+    public        AudioSource musicAudioSource;
+    public        Animation noteEmitterAnimation;
+    public string noteEmitterAnimationName = "MusicEvents";
+
+    private       bool sync;
+
+    public void Initialize()
+    {
+        if (initialized) 
+            return;
+
+        // The first instance to initialize keeps the slot. Later ones stay uninitialized.
+        if (Instance != null)
+            return;
+
+        instance = this;
+        
+        if (instance != null)
+            initialized = true;
+    }
+
+    void Start()
+    {
+        Initialize();
+    }
+
+    public void StartSynchronization()
+    {
+        if (sync)
+            return;
+
+        sync = true;
+    }
+
+    void Update()
+    {
+        if (sync && !Mathf.Approximately(noteEmitterAnimation[noteEmitterAnimationName].time, musicAudioSource.time))
+        {
+            Debug.Log("Sync");
+            // Moves the music a deltaTime fraction of the gap toward the animation each frame. At
+            // 60 fps a 0.5 s gap shrinks by about 0.008 s, so large drift closes gradually.
+            musicAudioSource.time = Mathf.Lerp(musicAudioSource.time,  noteEmitterAnimation[noteEmitterAnimationName].time, Time.deltaTime);
+        }
+    }
+}
