@@ -192,6 +192,7 @@ public class Buttons : MonoBehaviour {
     public void btnTopScore()
     {
         ManagePoints.labelTopScoreString += new ManagePoints.delegateTopScoreEvent(labelTopScoreString);
+        ManagePoints.Instance.NetworkAccess(3);
     }
 
     public string textLabel = "";
@@ -204,6 +205,7 @@ public class Buttons : MonoBehaviour {
     public void btnYourTop()
     {
         ManagePoints.labelYourTopString += new ManagePoints.delegateYourTopEvent(labelYourTopString);
+        ManagePoints.Instance.NetworkAccess(4);
     }
 
     public void labelYourTopString(string YourTopString)
@@ -214,6 +216,7 @@ public class Buttons : MonoBehaviour {
     public void btnSync()
     {
         ManagePoints.labelSyncString += new ManagePoints.delegateSyncEvent(labelSyncString);
+        ManagePoints.Instance.NetworkAccess(2);
     }
 
     public void labelSyncString(string SyncString)

@@ -37,6 +37,11 @@ public class GCManager : MonoBehaviour
         instance = this;
 
         DontDestroyOnLoad(this);
+        GameCenterManager.playerAuthenticated += playerAuth;
+        GameCenterManager.playerFailedToAuthenticate += playerFailAuth;
+        GameCenterManager.playerLoggedOut += playerLogOut;
+        GameCenterManager.achievementsLoaded += checkWithPlayerPrefs;
+        StartCoroutine(checkStatus());
 
     }
 	

@@ -358,6 +358,7 @@ public class GameGUI : MonoBehaviour
 	private void PlayPauseButtonAction()
 	{
 		PlayPauseButtonActionInit();
+		if(Network.peerType != NetworkPeerType.Disconnected) Multiplayer.Instance.NetworkPlayPauseButton();
 	}
 	
 	public void PlayPauseButtonRemoteState()

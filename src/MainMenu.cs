@@ -244,6 +244,7 @@ public class MainMenu : Buttons
 		
 		PlayDuel.gameObject.SetActiveRecursively(Multiplayer.Instance.PlayerActive);
 		Disconnect.gameObject.SetActiveRecursively(connectionAny);		
+		Multiplayer.Instance.MultiplayerLabelText();
 		
 		if (!string.IsNullOrEmpty(lastMovedMenu) || connectionAny)
 		{
@@ -262,6 +263,18 @@ public class MainMenu : Buttons
 		
 	}
 	
+	
+	public void BackEvent()
+	{
+		if (!string.IsNullOrEmpty(lastMovedMenu))
+		{
+			StartCoroutine(lastMovedMenu, false);
+			lastMovedMenu 	= string.Empty;
+		}
+		moveMainMenu(true);
+		MenuAnim(true);
+		TitleSelector(0);
+	}
 	
 	public void CreditsEvent()
 	{

@@ -186,6 +186,7 @@ public class ManagePoints : MonoBehaviour
 		} catch {
 			textSyncLabel2 = Comments(1);
 		 }
+		if (labelSyncString != null) labelSyncString(textSyncLabel2);
 	}
 
 	public void StorePoints(bool sync) {
@@ -224,6 +225,7 @@ public class ManagePoints : MonoBehaviour
 			if(candidate.Length == 0) {
 				textSyncLabel = "Nothing to sync";
 				textSyncLabel2 = string.Empty;
+				if (labelSyncString != null) labelSyncString(textSyncLabel);
 				return;
 				}
 			string curl = syncurl.Replace("{%%email%%}", textMailString);
@@ -279,6 +281,7 @@ public class ManagePoints : MonoBehaviour
 		catch {
 			textTopScore = Comments(1);
 		   }
+		if (labelTopScoreString != null) labelTopScoreString(textTopScore);
 	}
 
 	public void GetYourPoints2() {
@@ -294,6 +297,7 @@ public class ManagePoints : MonoBehaviour
 		} catch {
 			textYourTopScore = Comments(1);
 		}
+		if (labelYourTopString != null) labelYourTopString(textYourTopScore);
 	}
 
 	public void mailEvent() {
@@ -353,12 +357,15 @@ public class ManagePoints : MonoBehaviour
 						break;
 			case 2:
 					  textSyncLabel = Comments(1);
+					  if (labelSyncString != null) labelSyncString(textSyncLabel);
 				      break;
 			case 3:
 						textTopScore = Comments(1);
+						if (labelTopScoreString != null) labelTopScoreString(textTopScore);
 						break;
 			case 4:
 						textSyncLabel = Comments(1);
+						if (labelYourTopString != null) labelYourTopString(textSyncLabel);
 						break;
 			}
 		} else {

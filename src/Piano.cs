@@ -308,7 +308,7 @@ public class Piano : MonoBehaviour
             case InputPhase.InputBegan:
             case InputPhase.InputFocusOn:
                 {
-                    if (NoteEmitter.gameUIInstance.gameState != GameUI.GameState.InGame)
+                    if (NoteEmitter.gameUIInstance.gameState != GameGUI.GameState.Play)
                     {
                         return;
                     }
@@ -372,7 +372,7 @@ public class Piano : MonoBehaviour
             // keyboard.
             if (Input.GetKeyDown(keys[a].keyCode) && !keys[a].IsPressed)
             {
-                if (NoteEmitter.gameUIInstance.gameState != GameUI.GameState.InGame)
+                if (NoteEmitter.gameUIInstance.gameState != GameGUI.GameState.Play)
                 {
                     // This leaves Update entirely, not just this key.
                     return;

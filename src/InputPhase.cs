@@ -1,0 +1,12 @@
+/// <summary>
+/// The phases a BrodcastCollider raises. MouseDown and Pressed follow InputBegan on the same press.
+/// </summary>
+public enum InputPhase
+{
+	InputBegan,
+	InputEnded,
+	InputFocusOn,
+	InputFocusOff,
+	MouseDown,
+	Pressed
+}
