@@ -47,7 +47,7 @@ static class MenuScenes
     public static void MainMenu()
     {
         var cam = MainCamera();
-        Add<ManagePoints>("ManagePoints");
+        Add<ManagePoints>("ManagePoints").isInternet = true;
         Add<Animate>("Animate");
         Movies(cam);
         Blank.Fill(Add<Multiplayer>("Multiplayer", null, typeof(NetworkView)));
@@ -61,6 +61,9 @@ static class MenuScenes
     static void BoardMenu()
     {
         var menu = Add<GameMainMenu>("GameMainMenu");
+        menu.audioSource = Add<AudioSource>("Music", menu.transform);
+        menu.audioSource.clip = new AudioClip { name = "MenuMusic" };
+        menu.audioSource.Play();
         var boards = Names("MenuBorads").Select(n => Blank.Make(n, menu.transform)).ToArray();
         GameObject Board(string n) => boards[Array.IndexOf(Names("MenuBorads"), n)];
         menu.menuBoards = boards;
@@ -122,7 +125,7 @@ static class MenuScenes
     // MainMenu (on Buttons): the tweened menu; its transforms carry UIButtons wired to its methods.
     static void TweenedMenu()
     {
-        var mm = Add<MainMenu>("Buttons", null, typeof(MenuBack));
+        var mm = Add<MainMenu>("Buttons");
         var t = mm.transform;
         var f = typeof(Buttons);
         void Set(string field, object value) => f.GetField(field).SetValue(mm, value);
@@ -147,20 +150,26 @@ static class MenuScenes
         mm.MainMenuAnim.animation.Play(pins.name);
         Blank.Fill(mm);
 
-        foreach (var (field, method) in new[] {
-            ("OnePlayer", "OnePlayerEvent"), ("TwoPlayers", "TwoPlayersEvent"), ("Competition", "CompetitionEvent"), ("ChapterSelect", "ChapterSelectEvent"),
-            ("Credits", "CreditsEvent"), ("Help_", "HelpEvent"), ("NewGame", "btnNewGame"), ("Continue", "btnContinue"),
-            ("DiffNormal", "btnDiffNormal"), ("DiffHard", "btnDiffHard"), ("DiffChopin", "btnDiffChopin"),
-            ("Level1", "btnChapter1"), ("Level2", "btnChapter2"), ("Level3", "btnChapter3"), ("Level4", "btnChapter4"), ("Level5", "btnChapter5"),
-            ("Level6", "btnChapter6"), ("Level7", "btnChapter7"), ("Level8", "btnChapter8"), ("Level9", "btnChapter9"), ("Level10", ""),
-            ("Create", "btnCreate"), ("Connect", "btnConnect"), ("Disconnect", "btnDisconnect"), ("PlayDuel", "movePlayDuelEvent"),
-            ("BackDuel", "DuelChapterBackOff"), ("BackDiff", "DifficultyBackOff"), ("helpNext", "ChangeHelpScreensForvard"),
-            ("helpPrevious", "ChangeHelpScreensBackward"), ("Back", "BackEvent") })
+        // UIButtons wired to their methods, each placed where its board is closed (X as the move* methods slide it).
+        foreach (var (field, method, x) in new[] {
+            ("OnePlayer", "OnePlayerEvent", 0), ("TwoPlayers", "TwoPlayersEvent", 0), ("Competition", "CompetitionEvent", 0), ("ChapterSelect", "ChapterSelectEvent", 0),
+            ("Credits", "CreditsEvent", 0), ("Help_", "HelpEvent", 0), ("NewGame", "btnNewGame", 80), ("Continue", "btnContinue", 130),
+            ("DiffNormal", "btnDiffNormal", 110), ("DiffHard", "btnDiffHard", 90), ("DiffChopin", "btnDiffChopin", 60),
+            ("Level1", "btnChapter1", 80), ("Level2", "btnChapter2", 80), ("Level3", "btnChapter3", 80), ("Level4", "btnChapter4", 80), ("Level5", "btnChapter5", 80),
+            ("Level6", "btnChapter6", 80), ("Level7", "btnChapter7", 80), ("Level8", "btnChapter8", 80), ("Level9", "btnChapter9", 80), ("Level10", "", 80),
+            ("Create", "btnCreate", 80), ("Connect", "btnConnect", 130), ("Disconnect", "btnDisconnect", 160), ("PlayDuel", "movePlayDuelEvent", 160),
+            ("BackDuel", "DuelChapterBackOff", 80), ("BackDiff", "DifficultyBackOff", 60), ("helpNext", "ChangeHelpScreensForvard", 100),
+            ("helpPrevious", "ChangeHelpScreensBackward", -100), ("Back", "BackEvent", 60), ("TwitterBtn", "btnTweeter", 130), ("FacebookBtn", "btnFacebook", 110) })
         {
-            var b = ((Transform)f.GetField(field).GetValue(mm)).gameObject.AddComponent<UIButton>();
-            b.scriptWithMethodToInvoke = field == "Back" ? mm.GetComponent<MenuBack>() : mm;
+            var tr = (Transform)f.GetField(field).GetValue(mm);
+            tr.localPosition = new Vector3(x, 0, 0);
+            var b = tr.gameObject.AddComponent<UIButton>();
+            b.scriptWithMethodToInvoke = mm;
             b.methodToInvoke = method;
         }
+        mm.CreditsText.localPosition = new Vector3(60, 0, 0);
+        mm.IPlabel.localPosition = new Vector3(130, 0, 0);
+        mm.FeLogo.transform.localPosition = new Vector3(29, 0, 0);
         for (int i = 1; i <= 10; i++) ((Transform)f.GetField("textPointsLevel" + i).GetValue(mm)).gameObject.AddComponent<SpriteText>();
         mm.IPlabel.gameObject.AddComponent<UITextField>();
     }
@@ -169,6 +178,7 @@ static class MenuScenes
     {
         var trip = Add<Animation>("Trip", null, typeof(TripPath));
         var cam = MainCamera(trip.transform);
+        cam.audio.clip = new AudioClip { name = "GlobeMusic" };
         var globe = Add<Globe>("Globe");
         globe.camAnim = trip;
         // The stand-in's clips have no curves: events move the trip along x (westward trips 3 and 7 go left).
@@ -204,17 +214,3 @@ public class TripPath : MonoBehaviour
     void At(float x) => transform.localPosition = new Vector3(x, 0, 0);
 }
 
-// The tweened menu's Back button: slides the open board out and the main menu back in.
-public class MenuBack : MonoBehaviour
-{
-    void BackEvent()
-    {
-        var mm = MainMenu.Instance;
-        if (string.IsNullOrEmpty(mm.lastMovedMenu)) return;
-        mm.gameObject.SendMessage(mm.lastMovedMenu, false);
-        mm.lastMovedMenu = "";
-        mm.moveMainMenu(true);
-        mm.MainMenuAnim.SetActiveRecursively(true);
-        mm.TitleSelector(0);
-    }
-}

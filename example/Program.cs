@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -90,8 +91,14 @@ public static class Commands
                 case "send":
                     var sp = (rest ?? "").Split(' ', 2);
                     var go = Find(arg);
-                    if (sp.Length < 2) go.SendMessage(sp[0]);
-                    else go.SendMessage(sp[0], Number(sp[1]));
+                    var args = sp.Length < 2 ? new string[0] : sp[1].Split(' ');
+                    if (args.Length < 2) go.SendMessage(sp[0], args.Length == 0 ? null : Number(args[0]));
+                    else Call(go, sp[0], args);
+                    break;
+                case "set":
+                    var sf = (rest ?? "").Split(' ', 2);
+                    foreach (var c in Find(arg).GetComponents<MonoBehaviour>())
+                        if (c.GetType().GetField(sf[0]) is FieldInfo fi) fi.SetValue(c, Convert.ChangeType(sf.Length > 1 ? sf[1] : "", fi.FieldType, CultureInfo.InvariantCulture));
                     break;
                 case "wait":
                     for (int n = (int)Math.Round(float.Parse(arg, CultureInfo.InvariantCulture) * 60); n > 0 && !Host.QuitRequested; n--) Frame();
@@ -107,6 +114,14 @@ public static class Commands
         }
     }
 
+    // SendMessage takes one argument; a method of several is called directly, its arguments converted.
+    static void Call(GameObject go, string method, string[] args)
+    {
+        foreach (var c in go.GetComponents<MonoBehaviour>())
+            if (c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is MethodInfo m && m.GetParameters().Length == args.Length)
+                m.Invoke(c, m.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+    }
+
     static object Number(string s) =>
         int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i :
         float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : s;
@@ -116,8 +131,13 @@ public static class Commands
         var matches = Active().Where(g => Matches(g, name)).ToList();
         var go = matches.FirstOrDefault(g => g.GetComponent<UIButton>() || g.GetComponent<UIStateToggleBtn>() || g.GetComponent<BrodcastCollider>()) ?? matches.FirstOrDefault();
         if (go == null) { Host.GuiClick = name; return; }
-        if (go.GetComponent<UIButton>() is UIButton b && b) b.Click();
+        if (go.GetComponent<UIButton>() is UIButton b && b)
+        {
+            if (b.controlState == UIButton.CONTROL_STATE.DISABLED) Console.WriteLine("click: " + name + " is disabled");
+            b.Click();
+        }
         else if (go.GetComponent<UIStateToggleBtn>() is UIStateToggleBtn t && t) t.Click();
+        else if (go.collider && !go.collider.enabled) Console.WriteLine("click: " + name + " is disabled");
         else if (go.GetComponent<BrodcastCollider>())
         {
             go.SendMessage("OnMouseDown");
@@ -154,6 +174,8 @@ public static class Commands
             if (g.GetComponent<SpriteText>() is SpriteText st && st) s += " \"" + st.Text + "\"";
             if (g.GetComponent<UITextField>() is UITextField tf && tf) s += " [" + tf.Text + "]";
             if (g.renderer) s += g.renderer.enabled ? " shown" : " hidden";
+            if (g.transform.localScale.x < 0) s += " mirrored";
+            if (g.transform.localPosition.x != 0) s += " x=" + g.transform.localPosition.x.ToString("0.#", CultureInfo.InvariantCulture);
             Console.WriteLine("  " + s);
         }
     }

@@ -60,9 +60,9 @@ public static class StageScenes
         for (int i = 0; i < 7; i++)
         {
             var k = Blank.Make("Key" + i, piano.transform, typeof(BoxCollider), typeof(BrodcastCollider), typeof(Animation), typeof(MeshRenderer));
-            k.transform.localPosition = new Vector3(2 * i - 6, 0, 0);
             piano.keys[i] = new Piano.Key { id = i, brodcastCollider = k.GetComponent<BrodcastCollider>(), animation = k.animation,
                 mesh = k.GetComponent<MeshRenderer>(), charText = Blank.Make("Letter", k.transform, typeof(SpriteText)).GetComponent<SpriteText>() };
+            k.transform.localPosition = new Vector3(2 * i - 6, 0, 0);
         }
 
         // The note emitter: the two charts on its Animation, the music, Synchronizer beside it.
@@ -127,6 +127,14 @@ public static class StageScenes
         gui.fadePlaneObject.SetActiveRecursively(false);
         Blank.Fill(gui, ("specialBackgroungs", 2), ("multiplierXOnArray", 4), ("winPopupStars", 3), ("losePopupStars", 3),
             ("specialsEvents", 1), ("achievementsIcon", 2));
+        // GameGUI.Start moves the score's and the multiplier's holders to the screen's left edge.
+        gui.totalScoreSpriteText.transform.parent = Blank.Make("Score", gui.transform).transform;
+        var multiplier = Blank.Make("Multiplier", gui.transform).transform;
+        foreach (var m in gui.multiplierXOnArray)
+        {
+            m.transform.parent = multiplier;
+            m.enabled = false;
+        }
         foreach (var s in gui.specialBackgroungs) s.gameObject.AddComponent<Animation>();
         foreach (var a in gui.achievementsIcon) a.AddComponent<MeshRenderer>();
         gui.specialsEvents[0].localScale = new Vector3(0, 0, 1);

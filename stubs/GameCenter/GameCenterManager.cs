@@ -9,12 +9,16 @@ public static class GameCenterManager
 	public static event Action playerLoggedOut;
 	public static event Action<List<GameCenterAchievement>> achievementsLoaded;
 
-	// Host-facing, for tests: forgets the kept achievements and scores and signs out (quietly; handlers stay joined).
+	// Host-facing, for tests: forgets the kept achievements and scores and signs out quietly, and drops the joined handlers.
 	public static void Reset()
 	{
 		GameCenterBinding.achievements.Clear();
 		GameCenterBinding.scores.Clear();
 		GameCenterBinding.authenticated = false;
+		playerAuthenticated = null;
+		playerFailedToAuthenticate = null;
+		playerLoggedOut = null;
+		achievementsLoaded = null;
 	}
 
 	internal static void OnPlayerAuthenticated() { playerAuthenticated?.Invoke(); }

@@ -187,6 +187,7 @@ namespace UnityEngine
             var go = o as GameObject ?? ((Component)o).gameObject;
             foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
             go.transform.SetParent(null, false);
+            foreach (var comp in go.components.ToArray()) if (comp is MonoBehaviour mb && mb.awoken) { Message(mb, "OnDisable"); Message(mb, "OnDestroy"); }
             foreach (var comp in go.components) comp.destroyed = true;
             go.destroyed = true;
         }

@@ -43,7 +43,7 @@ namespace UnityEngine
 			public void Start(int g)
 			{
 				NetworkStream stream;
-				try { stream = tcp.GetStream(); } catch { Post(g, () => OnClosed(this)); return; }
+				try { tcp.NoDelay = true; stream = tcp.GetStream(); } catch { Post(g, () => OnClosed(this)); return; }
 				writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\n" };
 				pinger = new Timer(_ => Send("PING " + Stopwatch.GetTimestamp()), null, 0, 1000);
 				var reader = new StreamReader(stream, Encoding.UTF8);
@@ -130,6 +130,7 @@ namespace UnityEngine
 			Subscribe();
 			listener = l;
 			state = NetworkPeerType.Server;
+			Console.WriteLine("Network: server on 127.0.0.1:" + listenPort);
 			maxConnections = connections;
 			myIndex = 0;
 			nextPlayer = 1;
@@ -185,6 +186,7 @@ namespace UnityEngine
 			if (state == NetworkPeerType.Disconnected) return;
 			bool connected = state != NetworkPeerType.Connecting;
 			Close(true);
+			Console.WriteLine("Network: disconnected");
 			if (connected) Post(gen, () => Host.Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected));
 		}
 
@@ -244,6 +246,7 @@ namespace UnityEngine
 			peer.Close(false);
 			pending = null;
 			state = NetworkPeerType.Disconnected;
+			Console.WriteLine("Network: failed to connect: " + error);
 			Host.Broadcast("OnFailedToConnect", error);
 		}
 
@@ -259,6 +262,7 @@ namespace UnityEngine
 			peers.Add(peer);
 			peer.Send("WELCOME " + peer.player.Index);
 			foreach (var b in buffered) peer.Send(b.Value);
+			Console.WriteLine("Network: player " + peer.player + " connected");
 			Host.Broadcast("OnPlayerConnected");
 		}
 
@@ -271,6 +275,7 @@ namespace UnityEngine
 				myIndex = int.Parse(line.Substring(8));
 				peers.Add(peer);
 				state = NetworkPeerType.Client;
+				Console.WriteLine("Network: connected to " + peer.player.ipAddress);
 				Host.Broadcast("OnConnectedToServer");
 			}
 			else if (line == "FULL") Fail(peer, NetworkConnectionError.TooManyConnectedPlayers);
@@ -280,6 +285,7 @@ namespace UnityEngine
 				string[] parts = line.Split('\t');
 				var args = new object[parts.Length - 2];
 				for (int i = 0; i < args.Length; i++) args[i] = Decode(parts[i + 2]);
+				Console.WriteLine("Network: RPC " + parts[1] + "(" + string.Join(", ", args) + ") received");
 				Invoke(null, parts[1], args);
 			}
 		}
@@ -292,11 +298,13 @@ namespace UnityEngine
 			if (state == NetworkPeerType.Server)
 			{
 				buffered.RemoveAll(b => b.Key == peer.player.Index);
+				Console.WriteLine("Network: player " + peer.player + " disconnected");
 				Host.Broadcast("OnPlayerDisconnected", peer.player);
 			}
 			else
 			{
 				Close(false);
+				Console.WriteLine("Network: server closed the connection");
 				Post(gen, () => Host.Broadcast("OnDisconnectedFromServer", peer.bye ? NetworkDisconnection.Disconnected : NetworkDisconnection.LostConnection));
 			}
 		}
