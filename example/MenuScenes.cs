@@ -60,6 +60,18 @@ static class MenuScenes
     // GameMainMenu: its boards, backgrounds and buttons in its enums' order, MenuPiano on the input board.
     static void BoardMenu()
     {
+        // MenuPiano is made first so that its Start (which gives the bonus notes their letters) runs before
+        // GameMainMenu.Start switches the input board off.
+        var piano = Add<MenuPiano>("MenuPiano");
+        piano.keys = Enumerable.Range(0, 7).Select(i =>
+        {
+            var b = Button("Key" + i, piano.transform);
+            var k = Blank.Fill(new MenuPiano.Key { brodcastCollider = b }, b.transform);
+            k.animation.AddClip(Blank.Clip("Press", 0.2f), "Press");
+            k.blurAnimation.AddClip(Blank.Clip("BlurOn", 0.2f), "BlurOn");
+            k.blurAnimation.AddClip(Blank.Clip("BlurOff", 0.2f), "BlurOff");
+            return k;
+        }).ToArray();
         var menu = Add<GameMainMenu>("GameMainMenu");
         menu.audioSource = Add<AudioSource>("Music", menu.transform);
         menu.audioSource.clip = new AudioClip { name = "MenuMusic" };
@@ -109,16 +121,7 @@ static class MenuScenes
             };
         }).ToArray();
 
-        var piano = Add<MenuPiano>("MenuPiano", Board("InputOptions").transform);
-        piano.keys = Enumerable.Range(0, 7).Select(i =>
-        {
-            var b = Button("Key" + i, piano.transform);
-            var k = Blank.Fill(new MenuPiano.Key { brodcastCollider = b }, b.transform);
-            k.animation.AddClip(Blank.Clip("Press", 0.2f), "Press");
-            k.blurAnimation.AddClip(Blank.Clip("BlurOn", 0.2f), "BlurOn");
-            k.blurAnimation.AddClip(Blank.Clip("BlurOff", 0.2f), "BlurOff");
-            return k;
-        }).ToArray();
+        piano.transform.parent = Board("InputOptions").transform;
         Blank.Fill(menu);
     }
 

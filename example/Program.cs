@@ -119,7 +119,7 @@ public static class Commands
     {
         foreach (var c in go.GetComponents<MonoBehaviour>())
             if (c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is MethodInfo m && m.GetParameters().Length == args.Length)
-                m.Invoke(c, m.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+                m.Invoke(c, m.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
     }
 
     static object Number(string s) =>

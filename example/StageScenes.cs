@@ -19,9 +19,7 @@ public static class StageScenes
     public static void Versus(Stage stage)
     {
         string level = (stage + 1).ToString();
-        var cam = Cam("Main Camera");
-        cam.tag = "MainCamera";
-        Movie(cam);
+        Movie(MainCamera());
         Blank.Make("Animate", null, typeof(Animate));
         var fade = Blank.Make("FadePlane", null, typeof(MeshRenderer));
         var va = Blank.Make("VersusAnimation", null, typeof(VersusAnimation), typeof(AudioSource)).GetComponent<VersusAnimation>();
@@ -40,12 +38,10 @@ public static class StageScenes
 
     public static void Level(Stage stage)
     {
-        var main = Cam("Main Camera");
-        main.tag = "MainCamera";
-        main.AddComponent<AudioSource>();
+        var main = MainCamera(typeof(AudioSource));
         main.camera.orthographicSize = 12;
         main.transform.localPosition = new Vector3(6, 3, -10);
-        Cam("GUICamera").camera.orthographicSize = 10;
+        Blank.Make("GUICamera", null, typeof(Camera)).camera.orthographicSize = 10;
         Movie(main);
         Blank.Make("Animate", null, typeof(Animate));
         Blank.Make("ScoreEmitter", null, typeof(ScoreEmitter));
@@ -70,13 +66,12 @@ public static class StageScenes
         var ne = go.GetComponent<NoteEmitter>();
         var normal = Chart(go.animation, "NormalMusicEvents");
         var hard = Chart(go.animation, "HardMusicEvents");
-        ne.musicAudioSource = go.audio;
-        go.audio.clip = new AudioClip { name = stage + "Music", length = 31f };
         var sync = go.GetComponent<Synchronizer>();
-        sync.musicAudioSource = go.audio;
+        sync.musicAudioSource = ne.musicAudioSource = go.audio;
         sync.noteEmitterAnimation = go.animation;
         var difficulty = (Difficulty)PlayerPrefs.GetInt("Difficulty");
         sync.noteEmitterAnimationName = difficulty == Difficulty.Hard || difficulty == Difficulty.Chopin ? "HardMusicEvents" : "NormalMusicEvents";
+        go.audio.clip = new AudioClip { name = stage + "Music", length = go.animation[sync.noteEmitterAnimationName].length };
         ne.notePaths = new NotePath[7];
         for (int i = 0; i < 7; i++)
         {
@@ -96,9 +91,11 @@ public static class StageScenes
         ne.slideBlackNote = Pool<SlideNote>(go, "SlideBlack", 2, paths);
         ne.bonusNotes = Pool<BonusNote>(go, "Bonus", 2, bonusMove);
 
-        // The stage: camera bounds, two parallax plans and an NPC that the stage animation calls by name.
+        // The stage: camera bounds (the camera starts outside them), two parallax plans, and an NPC
+        // (its clip's sound event shows when it plays) that the stage animation calls by name.
         var scene = Blank.Make("Scene", null, typeof(Scene), typeof(Animation)).GetComponent<Scene>();
-        var npc = Blank.Make("Dancer", scene.transform, typeof(Animation), typeof(MeshRenderer)).animation;
+        var npc = Blank.Make("Dancer", scene.transform, typeof(Animation), typeof(MeshRenderer), typeof(AnimationSFXPlayer)).animation;
+        npc.clip = Blank.Clip("Dance", 1f, (0.5f, "playSound", 1));
         scene.planList = new() { Plan(scene, "Background", 2), Plan(scene, "Foreground", 6) };
         scene.pointList = new();
         scene.NPCAnimationArray = new[] { npc };
@@ -120,8 +117,8 @@ public static class StageScenes
         gui.figure2 = Figure(Opponents[stage]);
         gui.normalNoteCount = normal;
         gui.hardNoteCount = hard;
-        gui.maxNormalScore = 30000;
-        gui.maxHardScore = 50000;
+        gui.maxNormalScore = 25000;
+        gui.maxHardScore = 45000;
         gui.fadePlaneObject = Blank.Make("FadePlane", null, typeof(MeshRenderer));
         gui.fadePlaneMaterial = gui.fadePlaneObject.renderer.material;
         gui.fadePlaneObject.SetActiveRecursively(false);
@@ -138,7 +135,8 @@ public static class StageScenes
         foreach (var s in gui.specialBackgroungs) s.gameObject.AddComponent<Animation>();
         foreach (var a in gui.achievementsIcon) a.AddComponent<MeshRenderer>();
         gui.specialsEvents[0].localScale = new Vector3(0, 0, 1);
-        Wire(gui.playPauseButton, gui, "PlayPauseButtonAction");
+        gui.playPauseButton.scriptWithMethodToInvoke = gui;
+        gui.playPauseButton.methodToInvoke = "PlayPauseButtonAction";
         foreach (var (popup, stars, texts) in new[] {
             (gui.winPopup, gui.winPopupStars, new Component[] { gui.winChopin, gui.winNotification, gui.winTotalScoreSprite, gui.winAccuracy, gui.winComboAmount }),
             (gui.losePopup, gui.losePopupStars, new Component[] { gui.loseChopin, gui.loseNotification, gui.loseTotalScoreSprite, gui.loseAccuracy, gui.loseComboAmount }) })
@@ -150,7 +148,12 @@ public static class StageScenes
         }
     }
 
-    static GameObject Cam(string name) => Blank.Make(name, null, typeof(Camera));
+    static GameObject MainCamera(params Type[] more)
+    {
+        var cam = Blank.Make("Main Camera", null, more.Prepend(typeof(Camera)).ToArray());
+        cam.tag = "MainCamera";
+        return cam;
+    }
 
     // The movie screen (MovieTexture mode: the native QuickTime one is not rebuilt).
     static void Movie(GameObject camera)
@@ -168,7 +171,7 @@ public static class StageScenes
         var events = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Data", name + ".txt"))
             .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(p => p.Length > 1)
             .Select(p => (float.Parse(p[0], CultureInfo.InvariantCulture), p[1], p.Length > 2 ? (object)int.Parse(p[2]) : null)).ToArray();
-        var clip = Blank.Clip(name, events.Max(e => e.Item1) + 1f, events);
+        var clip = Blank.Clip(name, events.Max(e => e.Item1), events);
         foreach (var e in clip.events) e.floatParameter = e.intParameter; // ReleaseLongNote takes a float
         animation.AddClip(clip, name);
         return events.Count(e => e.Item2 == "ReleaseNormalNote" || e.Item2 == "ReleaseLongNote" || e.Item2 == "ReleaseSlideNote");
@@ -212,12 +215,6 @@ public static class StageScenes
         foreach (Transform t in go.transform)
             if (t.GetComponent<Special>()) t.gameObject.AddComponent<Animation>();
         return go;
-    }
-
-    static void Wire(UIStateToggleBtn button, MonoBehaviour script, string method)
-    {
-        button.scriptWithMethodToInvoke = script;
-        button.methodToInvoke = method;
     }
 
     static void Button(Transform popup, string name, MonoBehaviour script, string method)
