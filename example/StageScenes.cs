@@ -75,10 +75,11 @@ public static class StageScenes
         ne.notePaths = new NotePath[7];
         for (int i = 0; i < 7; i++)
         {
-            var p = ne.notePaths[i] = Blank.Make("Path" + i, go.transform, typeof(NotePath), typeof(Animation)).GetComponent<NotePath>();
+            // The shake's sound event shows when a path shakes.
+            var p = ne.notePaths[i] = Blank.Make("Path" + i, go.transform, typeof(NotePath), typeof(Animation), typeof(AnimationSFXPlayer)).GetComponent<NotePath>();
             p.lineRenderer = p.GetComponent<LineRenderer>();
             p.animationComponent = p.animation;
-            p.animation.AddClip(Blank.Clip("Shake", 0.3f), "Shake");
+            p.animation.AddClip(Blank.Clip("Shake", 0.3f, (0f, "playSound", 2)), "Shake");
         }
         var paths = Enumerable.Range(0, 7).Select(i => Blank.Clip(i.ToString(), ne.noteBezierTime,
             Zones.Select((f, z) => (ne.noteBezierTime * (0.7f + 0.05f * z), f, (object)null)).ToArray())).ToArray();
