@@ -98,7 +98,7 @@ public static class StageScenes
         var npc = Blank.Make("Dancer", scene.transform, typeof(Animation), typeof(MeshRenderer), typeof(AnimationSFXPlayer)).animation;
         npc.clip = Blank.Clip("Dance", 1f, (0.5f, "playSound", 1));
         scene.planList = new() { Plan(scene, "Background", 2), Plan(scene, "Foreground", 6) };
-        scene.pointList = new();
+        scene.pointList = new() { new Scene.Point(new Vector2(-1, 0), 8) { moveDuration = 2, stayDuration = 10 }, new Scene.Point(new Vector2(1, 0), 6) { moveDuration = 2, stayDuration = 16 } };
         scene.NPCAnimationArray = new[] { npc };
         scene.NPCList = new() { new Scene.NPC(npc) };
         scene.sceneCamera = main.camera;

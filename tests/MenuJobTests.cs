@@ -226,8 +226,7 @@ public class MenuJobTests
         Assert.True(Steps.In("France"));
         Game.Run("wait 1.5", "send Path2 PlayShakeAnimation true", "wait 1");
         var log = Steps.Log.ToString();
-        Assert.Single(log.Split('\n'), l => l.StartsWith("Sound: animSfx"));
-        Assert.Contains("Sound: animSfx0", log);
+        Assert.Single(log.Split('\n'), l => l.TrimEnd() == "Sound: animSfx0");
         Assert.DoesNotContain("Exception", log);
         var path = Game.Find<NoteEmitter>().notePaths[2].animationComponent;
         Assert.True(path.isPlaying);

@@ -274,7 +274,8 @@ public class RulesTests
         Assert.Equal("", Bonus());
         Catches(9, ScoreZone.Perfect); // ten Perfect: the Perfect bonus wins over the Excellent one
         Assert.Equal("5000", Bonus());
-        Catches(9, ScoreZone.Excellent); // the bonus started both runs again
+        Catches(1, ScoreZone.Perfect); // the bonus started both runs again
+        Catches(8, ScoreZone.Excellent);
         Assert.Equal("", Bonus());
         Catches(1, ScoreZone.Perfect); // ten Excellent or better
         Assert.Equal("2500", Bonus());

@@ -88,11 +88,7 @@ namespace UnityEngine
         // time back to 0, timeScale 1, QuitRequested false, PlayerPrefs re-read from the file env PLAYERPREFS names
         public static void Reset()
         {
-            foreach (var go in objects)
-            {
-                go.destroyed = true;
-                foreach (var c in go.components) c.destroyed = true;
-            }
+            foreach (var go in objects.ToArray()) DestroyNow(go);
             objects.Clear();
             pendingDestroy.Clear();
             coroutines.Clear();
