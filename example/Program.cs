@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Reflection;
 using System.Collections.Concurrent;
 using System.Diagnostics;

@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
