@@ -54,7 +54,7 @@ static class Blank
             o.name = name;
             return o;
         }
-        return t.IsSerializable && t.IsClass && t.Assembly != typeof(object).Assembly ? Fill(ctor.Invoke(null), Make(name, parent).transform) : null;
+        return t.IsDefined(typeof(SerializableAttribute), false) && t.IsClass && t.Assembly != typeof(object).Assembly ? Fill(ctor.Invoke(null), Make(name, parent).transform) : null;
     }
 
     public static AnimationClip Clip(string name, float length, params (float time, string function, object arg)[] events)
