@@ -118,14 +118,16 @@ public class LevelJobTests
         Assert.True(gui.gameState == GameGUI.GameState.Pause && Time.timeScale == 0 && !music.isPlaying);
         Assert.Equal(1, gui.pausePopup.localScale.x);
         float at = music.time;
-        Game.Run("click playPauseButton", "wait 0.6");
+        Game.Run("click playPauseButton", "wait 0.25");
+        Assert.Equal(0, Time.timeScale); // the popup closes on unscaled time; its sequence's last frame resumes
+        Game.Run("wait 0.35");
         Assert.True(gui.gameState == GameGUI.GameState.Play && Time.timeScale == 1 && music.isPlaying);
         Assert.Equal(0, gui.pausePopup.localScale.x);
         Assert.InRange(music.time - at, 0.05f, 0.2f);
     }
 
     [Fact]
-    public void Job14_AWinShowsTheFinisherAndPopupSavesProgressAndNextGoesToTheGlobe_ALossOffersPlayAgain()
+    public void Job14_AWinShowsTheFinisherAndPopupSavesProgressAndNextGoesToTheGlobe_ALossShowsTheLosePopup()
     {
         Level();
         Steps.Key("F1");
@@ -144,15 +146,13 @@ public class LevelJobTests
         Steps.Key("Space");
         Assert.True(Steps.In("Globe", 1));
         Assert.Equal(4, PlayerPrefs.GetInt("SceneToLoad"));
+        Assert.Equal(0, Globe.MoveTo());
 
         Level();
         Assert.True(Steps.Until(() => gui.losePopup.localScale.x == 0.8f, 40));
         Assert.True(gui.advantagePercent < 0.5f && gui.winPopup.localScale.x == 0);
         Assert.Equal("Total Score: 0", gui.loseTotalScoreSprite.Text);
         Assert.Equal(0, ManagePoints.Instance.GetFinishedLevel());
-        Game.Run("click losePopup/PlayAgain");
-        Assert.True(Steps.In("Loader", 0.1f));
-        Assert.True(Steps.In("France", 0.1f));
     }
 
     [Fact]

@@ -323,51 +323,6 @@ public class RulesTests
     }
 
     [Fact]
-    public void AnimateRunsThePausePopupWhileTimeIsStopped()
-    {
-        var gui = Level();
-        Game.Wait(1.5f);
-        var music = NoteEmitter.Instance.musicAudioSource;
-        Assert.True(music.isPlaying);
-
-        Game.Run("click playPauseButton");
-        Assert.Equal(0, Time.timeScale);
-        Assert.False(music.isPlaying);
-        float t = Time.time;
-        Game.Wait(0.25f);
-        Assert.InRange(gui.pausePopup.localScale.x, 0.01f, 1.2f);
-        Game.Wait(0.3f);
-        Assert.Equal(new Vector3(1, 1, 1), gui.pausePopup.localScale);
-        Assert.Equal(t, Time.time);
-
-        Game.Run("click playPauseButton", "wait 0.25");
-        Assert.Equal(0, Time.timeScale); // the closing tween runs first, then the invoke resumes
-        Game.Wait(0.3f);
-        Assert.Equal(1, Time.timeScale);
-        Assert.Equal(0, gui.pausePopup.localScale.x);
-        Assert.True(music.isPlaying);
-        Assert.True(Time.time > t);
-    }
-
-    [Fact]
-    public void AfterAWinNextGoesThroughTheOutroAndGlobeToTheNextChapter()
-    {
-        var gui = Level(developer: true);
-        Game.Run("press F1", "wait 0.02", "release F1"); // the bot catches every note
-        Game.Wait(33.2f); // the chart ends at 31 s, then the fade
-        Assert.Equal(GameGUI.GameState.End, gui.gameState);
-        Assert.True(TexturePlayback.Instance.PlayingMovie); // the finisher
-        Game.Run("press Space", "wait 0.02", "release Space", "wait 4.6");
-        Assert.Equal(0.8f, gui.winPopup.localScale.x, 3);
-
-        Game.Run("click Next", "wait 1.6");
-        Assert.True(TexturePlayback.Instance.PlayingMovie); // the outro
-        Game.Run("press Space", "wait 0.02", "release Space");
-        Assert.Equal(new[] { 20, 4 }, Loads(6));
-        Assert.Equal(0, Globe.MoveTo());
-    }
-
-    [Fact]
     public void AfterALossThereIsNoNextButPlayAgainAndMainMenuGoThroughTheLoader()
     {
         var gui = Level();
