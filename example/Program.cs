@@ -183,5 +183,7 @@ public static class Commands
             if (g.transform.localPosition.x != 0) s += " x=" + g.transform.localPosition.x.ToString("0.#", CultureInfo.InvariantCulture);
             Console.WriteLine("  " + s);
         }
+        foreach (var (kind, text) in Host.GuiDrawn)
+            foreach (var l in text.Split('\n', StringSplitOptions.RemoveEmptyEntries)) Console.WriteLine("  GUI " + kind + " \"" + l + "\"");
     }
 }

@@ -261,6 +261,10 @@ public class MainMenu : Buttons
 	void OnGUI()
 	{
 		
+		if (!CompetitionBkg.gameObject.active)
+			return;
+		ManagePoints.Instance.mailEvent();
+		GUI.Label(new Rect(25, 130, 300, 200), textLabel);
 	}
 	
 	

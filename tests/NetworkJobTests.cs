@@ -178,33 +178,32 @@ public class NetworkJobTests
     }
 
     [Fact]
-    public void Job5_OnlineScoresSetTheEmailSubmitListSyncAndOfflineKeepThemLocally()
+    public void Job5_OnlineScoresOnTheCompetitionBoardSetTheEmailSubmitListSyncAndOfflineKeepThemLocally()
     {
         int port = Peer.FreePort();
         new Thread(() => new ScoreServer.ScoreService().Run(port)) { IsBackground = true }.Start();
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port); // WWW's client reads it at its first request
         Steps.Menu();
-        var points = ManagePoints.Instance;
-        var label = () => Game.Find<MainMenu>().textLabel;
-        Game.Run("write GUI a@b", "click Set", "send ManagePoints mailEvent");
-        Assert.Equal("Bad email address!", points.textMailString);
-        Game.Run("write GUI a@b.cd", "click Set", "send ManagePoints mailEvent");
-        Assert.Equal("a@b.cd", PlayerPrefs.GetString("MailString"));
+        Assert.Empty(Host.GuiDrawn);
+        Game.Run("click Buttons/Competition", "wait 1", "write GUI a@b", "click Set", "wait 0.1");
+        Assert.Contains(("field", "Bad email address!"), Host.GuiDrawn);
+        Game.Run("write GUI a@b.cd", "click Set", "wait 0.1");
+        Assert.Equal(new[] { ("label", "a@b.cd"), ("button", "Change"), ("label", "") }, Host.GuiDrawn);
         Game.Run("set ManagePoints textScorePoints 500", "send ManagePoints UpdatePoints");
         Assert.Contains("Yeah! Your new TopScore!", Steps.Log.ToString());
-        Game.Run("send Buttons btnTopScore");
-        Assert.Equal("1.  500 <- Your score!\n", label());
-        Game.Run("send Buttons btnYourTop");
-        Assert.Equal("500", label());
+        Game.Run("set ManagePoints textScorePoints 300", "send ManagePoints UpdatePoints", "click Buttons/TopScore", "wait 0.1");
+        Assert.Equal(("label", "1.  500 <- Your score!\n2.  300 <- Your score!\n"), Host.GuiDrawn[2]);
+        Game.Run("click Buttons/YourTop", "wait 0.1");
+        Assert.Equal(("label", "500\n300"), Host.GuiDrawn[2]);
 
-        Game.Run("set ManagePoints isInternet false", "set ManagePoints textScorePoints 700", "send ManagePoints UpdatePoints", "send Buttons btnTopScore");
-        Assert.Equal("No internet connection", label());
+        Game.Run("set ManagePoints isInternet false", "set ManagePoints textScorePoints 700", "send ManagePoints UpdatePoints", "click Buttons/TopScore", "wait 0.1");
+        Assert.Equal(("label", "No internet connection"), Host.GuiDrawn[2]);
         Assert.EndsWith(":700", PlayerPrefs.GetString("a@b.cd"));
-        Game.Run("set ManagePoints isInternet true", "send Buttons btnSync");
-        Assert.Equal("Yeah! Your new TopScore!", label());
+        Game.Run("set ManagePoints isInternet true", "click Buttons/Sync", "wait 0.1");
+        Assert.Equal(("label", "Yeah! Your new TopScore!"), Host.GuiDrawn[2]);
         Assert.False(PlayerPrefs.HasKey("a@b.cd"));
-        Game.Run("send Buttons btnTopScore");
-        Assert.Equal("1.  700 <- Your score!\n", label());
+        Game.Run("click Buttons/Back", "wait 1");
+        Assert.Empty(Host.GuiDrawn);
     }
 
     [Fact]

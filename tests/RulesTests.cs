@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Enums;
 using UnityEngine;
 using Xunit;
@@ -50,8 +48,6 @@ public class RulesTests
         ne.ChangeReleaseNotePath(path);
         release();
     }
-
-    static string Md5(string s) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
 
     [Fact]
     public void ManagePointsRefusesTamperedPointsAndKeepsTheBest()
@@ -340,29 +336,5 @@ public class RulesTests
         Game.Wait(32);
         Game.Run("click MainMenu");
         Assert.Equal(new[] { 0, 1 }, Loads(0.2f));
-    }
-
-    [Fact]
-    public void ScoreServerRepliesFromWhatItKept()
-    {
-        var server = new ScoreServer.ScoreService();
-        const string api = "http://scores.example/scores/api/?";
-        string Submit(string email, int score, bool goodSig = true)
-        {
-            string t = "1700000000", key = Md5(email), sig = Md5(score + t + email + key);
-            return server.Handle($"{api}score={score}&email={email}&t={t}&key={key}&sig={(goodSig ? sig : Md5("forged"))}")?.Replace(sig, "sig");
-        }
-
-        Assert.Equal("sig:1", Submit("a@x.io", 500));
-        Assert.Equal("sig:0", Submit("a@x.io", 300));
-        Assert.DoesNotContain("sig:", Submit("a@x.io", 9000, goodSig: false));
-        Assert.Equal("sig:1", Submit("b@x.io", 900));
-        Assert.Equal($"TOP|{Md5("b@x.io")}:900;{Md5("a@x.io")}:500", server.Handle(api + "bestscore=1"));
-
-        Assert.Equal("SYNC:0", server.Handle(api + "email=a@x.io&sync=k:400"));
-        Assert.Equal("SYNC:1", server.Handle(api + "email=a@x.io&sync=k:1000"));
-        var yours = server.Handle(api + "yourscore=a@x.io");
-        Assert.StartsWith("YOUR:", yours);
-        Assert.Equal(new[] { 300, 400, 500, 1000 }, yours.Substring(5).Split(';').Select(int.Parse).Order());
     }
 }

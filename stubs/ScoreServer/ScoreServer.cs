@@ -56,8 +56,8 @@ namespace ScoreServer
                     return "SYNC:" + (Submit(email, points) ? 1 : 0);
                 }
                 if (args.TryGetValue("bestscore", out _))
-                    return "TOP|" + string.Join(";", scores.Select(e => new { e.Key, Best = e.Value.Max() }).OrderByDescending(e => e.Best)
-                        .Take(10).Select(e => Md5(e.Key) + ":" + e.Best));
+                    return "TOP|" + string.Join(";", scores.SelectMany(e => e.Value.Select(p => (who: e.Key, points: p))).OrderByDescending(e => e.points)
+                        .Take(10).Select(e => Md5(e.who) + ":" + e.points));
                 if (args.TryGetValue("yourscore", out who))
                     return "YOUR:" + (scores.TryGetValue(who, out var list) ? string.Join(";", list.OrderByDescending(x => x)) : "");
                 return "ERROR";

@@ -49,6 +49,8 @@ namespace UnityEngine
         public static string GuiText { get; set; }
         // pending label: the next GUI.Button call with that label returns true (then it is cleared)
         public static string GuiClick { get; set; }
+        // what GUI.Label, GUI.TextField and GUI.Button drew in the last frame's OnGUI: (kind, text)
+        public static IReadOnlyList<(string kind, string text)> GuiDrawn => GUI.drawn;
 
         // take effect at the next frame: Input.GetKeyDown/GetKeyUp true in that frame only, GetKey while held
         public static void KeyDown(KeyCode key) => Input.queue.Add((key, true));
@@ -76,6 +78,8 @@ namespace UnityEngine
             RunInvokes();
             ForEach<Animation>(a => a.Advance(Time.deltaTime));
             ForEach<MonoBehaviour>(mb => { if (mb.started) Message(mb, "LateUpdate"); });
+            GUI.drawn.Clear();
+            ForEach<MonoBehaviour>(mb => { if (mb.started) Message(mb, "OnGUI"); });
             DestroyPending();
             if (pendingLoad is int level)
             {
@@ -100,6 +104,7 @@ namespace UnityEngine
             Time.Reset();
             QuitRequested = false;
             GuiText = GuiClick = null;
+            GUI.drawn.Clear();
             Application.loadedLevel = -1;
             Application.loadedLevelName = "";
             PlayerPrefs.Reload();
@@ -506,21 +511,28 @@ namespace UnityEngine
         }
     }
 
-    // Immediate-mode GUI: typed text and clicks come from the host (Host.GuiText, Host.GuiClick).
+    // Immediate-mode GUI: typed text and clicks come from the host (Host.GuiText, Host.GuiClick); what it draws, to Host.GuiDrawn.
     public static class GUI
     {
+        internal static readonly List<(string kind, string text)> drawn = new List<(string, string)>();
+
         public static string TextField(Rect position, string text, int maxLength)
         {
             var t = Host.GuiText;
-            if (t == null) return text;
-            Host.GuiText = null;
-            return t.Length > maxLength ? t.Substring(0, maxLength) : t;
+            if (t != null)
+            {
+                Host.GuiText = null;
+                text = t.Length > maxLength ? t.Substring(0, maxLength) : t;
+            }
+            drawn.Add(("field", text));
+            return text;
         }
 
-        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text) => drawn.Add(("label", text));
 
         public static bool Button(Rect position, string text)
         {
+            drawn.Add(("button", text));
             if (Host.GuiClick == null || Host.GuiClick != text) return false;
             Host.GuiClick = null;
             return true;
