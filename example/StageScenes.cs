@@ -73,9 +73,7 @@ public static class StageScenes
         var sync = go.GetComponent<Synchronizer>();
         sync.musicAudioSource = ne.musicAudioSource = go.audio;
         sync.noteEmitterAnimation = go.animation;
-        var difficulty = (Difficulty)PlayerPrefs.GetInt("Difficulty");
-        sync.noteEmitterAnimationName = difficulty == Difficulty.Hard || difficulty == Difficulty.Chopin ? "HardMusicEvents" : "NormalMusicEvents";
-        go.audio.clip = new AudioClip { name = stage + "Music", length = go.animation[sync.noteEmitterAnimationName].length };
+        go.audio.clip = new AudioClip { name = stage + "Music", length = Math.Max(go.animation["NormalMusicEvents"].length, go.animation["HardMusicEvents"].length) };
         ne.notePaths = new NotePath[7];
         for (int i = 0; i < 7; i++)
         {

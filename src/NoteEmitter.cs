@@ -98,6 +98,7 @@ public class NoteEmitter : MonoBehaviour
     private void StartGame()
     {
         animation.Play(animationName);
+        Synchronizer.Instance.noteEmitterAnimationName = animationName;
         if (sceneAnimation != null)
             sceneAnimation.Play();
     }

@@ -12,10 +12,10 @@ public class LevelJobTests
     GameGUI gui;
 
     // The level reached through the loader (SceneToLoad), as a level's Play again or a chapter button does.
-    void Level()
+    void Level(int difficulty = 1)
     {
         Steps.Start(developer: true);
-        PlayerPrefs.SetInt("Difficulty", 1);
+        PlayerPrefs.SetInt("Difficulty", difficulty);
         PlayerPrefs.SetInt("SceneToLoad", 3);
         Loaded();
     }
@@ -188,12 +188,13 @@ public class LevelJobTests
     }
 
     [Fact]
-    public void Job19_MusicIsPulledBackToTheChart()
+    public void Job19_MusicIsPulledBackToTheChartThatIsPlaying()
     {
-        Level();
+        Level(difficulty: 2);
         At(3);
         var music = Game.Find<NoteEmitter>().musicAudioSource;
-        var chart = Game.Find<NoteEmitter>().animation["NormalMusicEvents"];
+        var chart = Game.Find<NoteEmitter>().animation["HardMusicEvents"];
+        Assert.Equal(0, Count("Sync"));
         music.time += 1;
         Game.Wait(1);
         Assert.InRange(music.time - chart.time, 0.2f, 0.5f);
