@@ -143,8 +143,8 @@ namespace UnityEngine
 					{
 						var peer = new Peer { tcp = l.AcceptTcpClient() };
 						var ep = (IPEndPoint)peer.tcp.Client.RemoteEndPoint;
-						Post(g, () => OnAccepted(peer, ep.Address.ToString()));
 						peer.Start(g);
+						Post(g, () => OnAccepted(peer, ep.Address.ToString()));
 					}
 				}
 				catch { }
