@@ -165,7 +165,7 @@ static class MenuScenes
             ("Level6", "btnChapter6", 80), ("Level7", "btnChapter7", 80), ("Level8", "btnChapter8", 80), ("Level9", "btnChapter9", 80), ("Level10", "", 80),
             ("Create", "btnCreate", 80), ("Connect", "btnConnect", 130), ("Disconnect", "btnDisconnect", 160), ("PlayDuel", "movePlayDuelEvent", 160),
             ("BackDuel", "DuelChapterBackOff", 80), ("BackDiff", "DifficultyBackOff", 60), ("helpNext", "ChangeHelpScreensForvard", 100),
-            ("helpPrevious", "ChangeHelpScreensBackward", -100), ("Back", "BackEvent", 60), ("TwitterBtn", "btnTweeter", 130), ("FacebookBtn", "btnFacebook", 110),
+            ("helpPrevious", "ChangeHelpScreensBackward", -100), ("Back", "Start", 60), ("TwitterBtn", "btnTweeter", 130), ("FacebookBtn", "btnFacebook", 110),
             ("SetMail", "btnSetEmail", 60), ("EnterEmail", "btnEnterEmail", 120), ("TopScore", "btnTopScore", 0), ("YourTop", "btnYourTop", 0), ("Sync", "btnSync", 0) })
         {
             var tr = (Transform)f.GetField(field).GetValue(mm);

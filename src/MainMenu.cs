@@ -268,18 +268,6 @@ public class MainMenu : Buttons
 	}
 	
 	
-	public void BackEvent()
-	{
-		if (!string.IsNullOrEmpty(lastMovedMenu))
-		{
-			StartCoroutine(lastMovedMenu, false);
-			lastMovedMenu 	= string.Empty;
-		}
-		moveMainMenu(true);
-		MenuAnim(true);
-		TitleSelector(0);
-	}
-	
 	public void CreditsEvent()
 	{
 		MenuAnim(false);	

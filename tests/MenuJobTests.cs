@@ -209,6 +209,10 @@ public class MenuJobTests
         Assert.True(state("Level3") != UIButton.CONTROL_STATE.DISABLED && state("Level4") == UIButton.CONTROL_STATE.DISABLED);
         Game.Run("click Buttons/Back", "wait 1", "click Buttons/Help_", "wait 1", "click HelpIPadBkg/klawisz.png", "wait 0.1");
         Assert.True(Steps.Shown("HelpIPadEn/popPiano") && !Steps.Shown("HelpIPadEn/popPoints"));
+        Game.Run("click Buttons/Back", "wait 1");
+        Assert.False(Steps.Shown("Buttons/HelpIPadBkg") || Steps.Shown("HelpIPadEn/popPiano"));
+        Game.Run("click Buttons/Help_", "wait 1");
+        Assert.True(Steps.Shown("Buttons/HelpIPadBkg") && !Steps.Shown("Buttons/help2a"));
         Game.Run("click Buttons/Back", "wait 1", "click Buttons/OnePlayer", "wait 1", "click Buttons/NewGame", "wait 1", "click Buttons/DiffHard");
         Assert.True(Steps.In("FranceVersus", 1));
         Assert.Equal(2, PlayerPrefs.GetInt("Difficulty"));
