@@ -209,7 +209,7 @@ static class MenuScenes
     public static void LevelExtras()
     {
         var sfx = Add<AnimationSFXPlayer>("SfxAnimation", null, typeof(Animation));
-        var clip = Blank.Clip("Sfx", 2, (0.5f, "playSound", 0), (1f, "playSound", 7));
+        var clip = Blank.Clip("Sfx", 2, (0.5f, "playSound", 0));
         sfx.animation.AddClip(clip, clip.name);
         sfx.animation.Play(clip.name);
     }

@@ -107,6 +107,17 @@ public class MenuJobTests
     }
 
     [Fact]
+    public void DemoContinueStopsAtTheSecondChapter()
+    {
+        Steps.Start(demo: true);
+        Assert.True(Steps.In("MainMenu"));
+        Game.Wait(0.1f);
+        ManagePoints.Instance.SetFinishedLevel(3, 1, 1f);
+        Game.Run("click Main/Play", "click Play/Continue");
+        Assert.True(Steps.In("JamaicaVersus", 1));
+    }
+
+    [Fact]
     public void Job05_ChapterSelectUnlocksWithProgressShowsPointsAndOpensAVersusScene()
     {
         Steps.Menu(progress: true);

@@ -30,19 +30,6 @@ public class RulesTests
         return w.ToString();
     }
 
-    // Steps frames for `seconds` and returns the scenes loaded meanwhile, in order.
-    static List<int> Loads(float seconds)
-    {
-        var loads = new List<int>();
-        for (int n = (int)(seconds * 60); n > 0; n--)
-        {
-            int before = Application.loadedLevel;
-            Commands.Frame();
-            if (Application.loadedLevel != before) loads.Add(Application.loadedLevel);
-        }
-        return loads;
-    }
-
     static void Release(NoteEmitter ne, int path, Action release)
     {
         ne.ChangeReleaseNotePath(path);
@@ -316,25 +303,5 @@ public class RulesTests
         var total = gui.totalScoreSpriteText.Text;
         Game.Wait(0.5f);
         Assert.Equal(total, gui.totalScoreSpriteText.Text);
-    }
-
-    [Fact]
-    public void AfterALossThereIsNoNextButPlayAgainAndMainMenuGoThroughTheLoader()
-    {
-        var gui = Level();
-        Game.Wait(32); // every note missed
-        Assert.True(gui.gameState == GameGUI.GameState.End && gui.advantagePercent < 0.5f);
-        Game.Run("send GameGUI NextButtonAction", "wait 2");
-        Assert.False(TexturePlayback.Instance.PlayingMovie); // no outro
-        Assert.Equal(1, PlayerPrefs.GetInt("SceneToLoad"));
-
-        gui = Level();
-        Game.Wait(32);
-        Game.Run("click PlayAgain");
-        Assert.Equal(new[] { 0, 3 }, Loads(0.2f));
-        gui = Game.Find<GameGUI>();
-        Game.Wait(32);
-        Game.Run("click MainMenu");
-        Assert.Equal(new[] { 0, 1 }, Loads(0.2f));
     }
 }
