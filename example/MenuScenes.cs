@@ -149,11 +149,11 @@ static class MenuScenes
             Set("exitBtn" + (i + 1), Button("exit.png", pop));
         }
 
-        // The title map: its animation shows the pins one by one (MainMenuFunctions).
+        // The title map: its default clip shows the pins one by one (MainMenuFunctions), again each time the map is made active.
         mm.MainMenuAnim = Blank.Make("MainMenuAnim", t, typeof(MeshRenderer), typeof(Animation), typeof(MainMenuFunctions));
         var pins = Blank.Clip("Pins", 4, Enumerable.Range(0, 6).Select(i => (0.5f + i * 0.5f, "PinezkaActive", (object)i)).ToArray());
-        mm.MainMenuAnim.animation.AddClip(pins, pins.name);
-        mm.MainMenuAnim.animation.Play(pins.name);
+        mm.MainMenuAnim.animation.clip = pins;
+        mm.MainMenuAnim.animation.Play();
         Blank.Fill(mm);
 
         // UIButtons wired to their methods, each placed where its board is closed (X as the move* methods slide it).

@@ -224,7 +224,11 @@ public class MenuJobTests
         Assert.False(Steps.Shown("Buttons/HelpIPadBkg") || Steps.Shown("HelpIPadEn/popPiano"));
         Game.Run("click Buttons/Help_", "wait 1");
         Assert.True(Steps.Shown("Buttons/HelpIPadBkg") && !Steps.Shown("Buttons/help2a"));
-        Game.Run("click Buttons/Back", "wait 1", "click Buttons/OnePlayer", "wait 1", "click Buttons/NewGame", "wait 1", "click Buttons/DiffHard");
+        Game.Run("click Buttons/Back", "wait 1", "click Buttons/Credits", "wait 1", "click Buttons/Back", "wait 0.75");
+        Assert.True(Steps.Shown("Buttons/Pinezka1") && !Steps.Shown("Buttons/Pinezka2"));
+        Game.Run("wait 3.25");
+        Assert.All(Enumerable.Range(1, 6), i => Assert.True(Steps.Shown("Buttons/Pinezka" + i)));
+        Game.Run("click Buttons/OnePlayer", "wait 1", "click Buttons/NewGame", "wait 1", "click Buttons/DiffHard");
         Assert.True(Steps.In("FranceVersus", 1));
         Assert.Equal(2, PlayerPrefs.GetInt("Difficulty"));
     }

@@ -39,10 +39,10 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         List<AnimationState> states = new List<AnimationState>();
-        AnimationClip defaultClip;
+        AnimationClip defaultClip, blankClip;
 
         // A clip the scene did not give is a blank one-second clip, made the first time it is named.
-        public AnimationClip clip { get => defaultClip ??= new AnimationClip { name = "Default" }; set => defaultClip = value; }
+        public AnimationClip clip { get => defaultClip ?? (blankClip ??= new AnimationClip { name = "Default" }); set => defaultClip = value; }
         public AnimationState this[string name] => State(name);
 
         AnimationState State(string name)
@@ -82,6 +82,14 @@ namespace UnityEngine
 
         public void CrossFade(string name, float fadeLength = 0.3f) => Play(name);
         public void Blend(string name, float targetWeight = 1, float fadeLength = 0.3f) => Begin(State(name));
+
+        // Play Automatically: an object made active again plays the default clip it was given from its start.
+        internal void Activated()
+        {
+            if (!enabled || defaultClip == null) return;
+            Stop();
+            Play();
+        }
 
         public void Stop()
         {

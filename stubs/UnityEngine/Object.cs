@@ -187,7 +187,9 @@ namespace UnityEngine
             {
                 if (isActive == value) return;
                 isActive = value;
-                if (value && !Host.building) Host.AwakeObject(this);
+                if (!value || Host.building) return;
+                Host.AwakeObject(this);
+                GetComponent<Animation>()?.Activated();
             }
         }
 
