@@ -16,7 +16,7 @@ public class BonusNote : Note
 	private int score = 0;
 
     private static Vector3 parentOrginLRotation = Vector3.zero;
-    private static Vector3 noteOrginLScale = Vector3.zero;
+    private static Vector3 noteOrginLScale = Vector3.one;
     private static Vector3 noteOrginLPosition = Vector3.zero;
 
 	private readonly string bonusMove = "BonusMove";
@@ -96,6 +96,9 @@ public class BonusNote : Note
 		emitter.emit = false;
 		
 		boxCollider.enabled = false;
+		// A missed note is still hooked; unhooking here keeps the next ConnectDelegate from adding a
+		// second Catch.
+		noteBrodcastCollider.Input -= new BrodcastCollider.InputEventHandler(Catch);
 		
 		// The note is restored to its stored origin transform so the pooled object can be reused
 		// from the same start pose.

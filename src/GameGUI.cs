@@ -814,8 +814,8 @@ public class GameGUI : MonoBehaviour
 		// The prompt is hidden by scale alone; the scale pair keeps z at 1 as in Start.
 		specialsEvents[0].localScale = new Vector3(0, 0, 1);
 		
-		// The 1000 points are given whether or not the prompt was answered in time.
-		ScoreEmitter.Instance.IncreaseTotalScore(1000);
+		// The 1000 points go with an answered prompt only.
+		if ((bool)releaseSpecial) ScoreEmitter.Instance.IncreaseTotalScore(1000);
 		if ((bool)releaseSpecial && !(figure1 == null) && !(figure2 == null))
 		{
 			StartCoroutine(FigureSpecialCoroutine(figure1.GetComponent(typeof(IFigure))as IFigure, figure2.GetComponent(typeof(IFigure))as IFigure));
@@ -855,9 +855,10 @@ public class GameGUI : MonoBehaviour
 	void LateUpdate()
 	{
 		// Answering the prompt with space hides it early and releases the attack; the scheduled
-		// InvokeDelagate with false still runs later and adds the score again.
+		// InvokeDelagate with false is stopped so that it does not hide it again.
 		if (specialEventGenerated && Input.GetKeyDown(KeyCode.Space))
 		{
+			Animate.Instance.StopKeyFrame(specialEventSeqKeyFrame);
 			HideEvent(5, true);
 		}
 		

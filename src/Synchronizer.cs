@@ -45,7 +45,9 @@ public class Synchronizer : MonoBehaviour
 
     void Update()
     {
-        if (sync && !Mathf.Approximately(noteEmitterAnimation[noteEmitterAnimationName].time, musicAudioSource.time))
+        // A gap under 0.05 s, about three frames, is left alone: the two clocks are hardly ever
+        // exactly equal, and re-seeking the music every frame would make it stutter.
+        if (sync && Mathf.Abs(noteEmitterAnimation[noteEmitterAnimationName].time - musicAudioSource.time) > 0.05f)
         {
             Debug.Log("Sync");
             // Moves the music a deltaTime fraction of the gap toward the animation each frame. At

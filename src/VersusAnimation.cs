@@ -113,6 +113,8 @@ public class VersusAnimation : MonoBehaviour {
 	}
 	
 	private void PlayAnimation() {
+		// The movie is over, however it ended, so Space no longer skips it.
+		playingMovie = false;
 		for (int  i = 0; i < transform.childCount; ++ i) {
 			transform.GetChild(i).gameObject.SetActiveRecursively(true);
 		}		

@@ -49,6 +49,16 @@ public class LevelJobTests
         Assert.Equal(4, Count("Sound: Whoosh"));
         Assert.True(Steps.In("France", 5));
         Assert.Equal(1, Count("Sound: Fight"));
+
+        Steps.Start(); // a movie that plays to its end: Space in the intro that follows changes nothing
+        PlayerPrefs.SetInt("SceneToLoad", 4);
+        Assert.True(Steps.In("JamaicaVersus"));
+        Game.Wait(1);
+        Assert.True(Steps.Until(() => !TexturePlayback.Instance.PlayingMovie, 125));
+        Game.Wait(1.5f);
+        Steps.Key("Space");
+        Assert.True(Steps.In("Jamaica", 8));
+        Assert.Equal(4, Count("Sound: Whoosh"));
     }
 
     [Fact]
@@ -85,7 +95,14 @@ public class LevelJobTests
         Assert.True(Steps.Until(() => bonus.text.Text != "", 15));
         Assert.Equal("5000", gui.bonusScoreSpriteText.Text);
         Assert.DoesNotContain(bonus.text.Text, new[] { "A", "W", "S", "E", "D", "R", "F" });
+        Assert.True(Steps.Until(() => bonus.text.Text == "", 4)); // missed: dropped back into the pool whole
+        Assert.Equal(Vector3.one, bonus.noteTransform.localScale);
+        Assert.True(Steps.Until(() => bonus.text.Text != "", 15));
         int before = Score;
+        Game.Run("click Bonus0/Note/Collider", "wait 0.05");
+        Assert.InRange(Score - before, 5000, 9999); // once, though the missed note had been hooked before
+        Assert.True(Steps.Until(() => bonus.text.Text != "", 15));
+        before = Score;
         Steps.Key(bonus.text.Text);
         Assert.True(Score - before >= 5000);
         Assert.Equal("", bonus.text.Text);
@@ -104,6 +121,11 @@ public class LevelJobTests
         Assert.True(Score - before >= 1000 && prompt.localScale.x == 0);
         Assert.True(Steps.Shown("Chopin/Attacks0"));
         Assert.True(Steps.Until(() => Steps.Shown("Jarry/Hits0"), 2));
+        Steps.Key("F1"); // the bot off: nothing else scores
+        before = Score;
+        Game.Wait(3); // the prompt's time is over: no second 1000, and an unanswered prompt gives none
+        Game.Run("set GameGUI advantagePercent 0.9", "send NoteEmitter ReleaseSpecialAttack", "wait 4");
+        Assert.Equal(before, Score);
         Game.Run("set GameGUI advantagePercent 0.5", "send NoteEmitter ReleaseSpecialAttack", "wait 0.1");
         Assert.True(Steps.Shown("Jarry/Attacks0") && prompt.localScale.x == 0);
     }
@@ -194,6 +216,8 @@ public class LevelJobTests
         At(3);
         var music = Game.Find<NoteEmitter>().musicAudioSource;
         var chart = Game.Find<NoteEmitter>().animation["HardMusicEvents"];
+        music.time += 0.02f; // a drift too small to hear is left alone
+        Game.Wait(0.5f);
         Assert.Equal(0, Count("Sync"));
         music.time += 1;
         Game.Wait(1);
