@@ -297,11 +297,13 @@ public class MainMenu : Buttons
 	
 	/// <summary>
 	/// Back from the duel chapter list. It slides the chapters out and the two-player board in.
-	/// moveTwoPlayersEvent(true) returns early while lastMovedMenu is set.
+	/// moveTwoPlayersEvent(true) returns early while lastMovedMenu is set, and opening the duel
+	/// closed that board and set it, so it is cleared first.
 	/// </summary>
 	public void DuelChapterBackOff()
 	{		
 		moveDuelChapterSelectEvent(false);
+		lastMovedMenu = string.Empty;
 		moveTwoPlayersEvent(true);
 	}
 	

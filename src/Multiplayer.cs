@@ -262,15 +262,19 @@ public class Multiplayer : MonoBehaviour
 	[RPC]
 	private void LoadLevel(int level) 
 	{
-		    // Sending and message processing are paused during the synchronous load, so RPCs
-		    // arriving mid-load are not handled against the outgoing scene. Both are resumed
-		    // afterwards.
+		    // Sending and message processing are paused until the load, which happens at the end
+		    // of the frame, so RPCs arriving meanwhile are not handled against the outgoing scene.
+		    // The new scene's OnLevelWasLoaded resumes both.
 		    Network.SetSendingEnabled (0, false);
 			Network.isMessageQueueRunning = false;
 			Application.LoadLevel (level);
+	}	
+
+	void OnLevelWasLoaded(int level)
+	{
 			Network.isMessageQueueRunning = true;
 			Network.SetSendingEnabled (0, true);
-	}	
+	}
 	
 	public void initSetReady()
 	{

@@ -122,6 +122,8 @@ public class NetworkJobTests
     public void Job2_TheServersChapterLoadsOnBothSidesAndAPauseOnOnePausesTheOther()
     {
         using var client = TwoPlayers(Peer.FreePort());
+        Game.Run("click Buttons/PlayDuel", "wait 1", "click Buttons/BackDuel", "wait 1");
+        Assert.Equal(0, Steps.X("Buttons/Create")); // back on the two-player board
         Game.Run("click Buttons/PlayDuel", "wait 1");
         Assert.Equal(-24, Steps.X("Buttons/Level1"));
         Game.Run("click Buttons/Level1");
@@ -135,6 +137,14 @@ public class NetworkJobTests
         Assert.True(Until(() => gui.gameState == GameGUI.GameState.Play));
         client.Send("RPC\tnetworkplaypausebutton");
         Assert.True(Until(() => gui.gameState == GameGUI.GameState.Pause && Time.timeScale == 0));
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        using var server = LevelClient(listener); // the client's side: what follows the load reaches the new scene
+        listener.Stop();
+        var outgoing = Mp;
+        server.Send("RPCB\tLoadLevel\ti3\nRPC\tsetReady");
+        Thread.Sleep(200);
+        Assert.True(Until(() => Mp != outgoing && Mp.ClientReady));
     }
 
     [Fact]

@@ -136,6 +136,7 @@ namespace UnityEngine
             Application.loadedLevelName = scene.name;
             Console.WriteLine("Loaded scene " + level + " " + scene.name);
             Build(scene.build);
+            Broadcast("OnLevelWasLoaded", level);
         }
 
         static void Build(Action build)
@@ -313,7 +314,8 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
 
-        // builds that scene at the end of the frame, after destroying every object not kept by DontDestroyOnLoad
+        // builds that scene at the end of the frame, after destroying every object not kept by DontDestroyOnLoad,
+        // and sends OnLevelWasLoaded(index) to the active objects once they are awake
         public static void LoadLevel(int index) => Host.pendingLoad = index;
 
         public static void Quit()

@@ -311,15 +311,18 @@ namespace UnityEngine
 
 		internal static void SendRpc(NetworkView view, string name, RPCMode mode, object[] args)
 		{
+			if (state == NetworkPeerType.Server || state == NetworkPeerType.Client)
+			{
+				bool keep = mode == RPCMode.AllBuffered || mode == RPCMode.OthersBuffered;
+				var line = new StringBuilder(keep ? "RPCB\t" : "RPC\t").Append(name);
+				foreach (var a in args) line.Append('\t').Append(Encode(a));
+				if (keep) buffered.Add(new KeyValuePair<int, string>(myIndex, line.ToString()));
+				if (sending && !(mode == RPCMode.Server && state == NetworkPeerType.Server))
+					foreach (var p in peers) p.Send(line.ToString());
+			}
+			// the call is sent before it runs here, so a local call that pauses sending (a level load) still goes out
 			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && state == NetworkPeerType.Server))
 				Invoke(view.gameObject, name, args);
-			if (state != NetworkPeerType.Server && state != NetworkPeerType.Client) return;
-			bool keep = mode == RPCMode.AllBuffered || mode == RPCMode.OthersBuffered;
-			var line = new StringBuilder(keep ? "RPCB\t" : "RPC\t").Append(name);
-			foreach (var a in args) line.Append('\t').Append(Encode(a));
-			if (keep) buffered.Add(new KeyValuePair<int, string>(myIndex, line.ToString()));
-			if (!sending || (mode == RPCMode.Server && state == NetworkPeerType.Server)) return;
-			foreach (var p in peers) p.Send(line.ToString());
 		}
 
 		static string Encode(object a)
