@@ -146,10 +146,12 @@ public class ManagePoints : MonoBehaviour
 			return;
 		} 
 
-		string shash = md5(textScorePoints + unixTime().ToString() + textMailString + key);
+		// One time read, so the URL carries the time that was signed.
+		string time = unixTime().ToString();
+		string shash = md5(textScorePoints + time + textMailString + key);
 		pingurl = updateurl.Replace("{%%score%%}", textScorePoints);
-		pingurl = pingurl.Replace("{%%email%%}", textMailString);
-		pingurl = pingurl.Replace("{%%time%%}", unixTime().ToString());
+		pingurl = pingurl.Replace("{%%email%%}", System.Uri.EscapeDataString(textMailString));
+		pingurl = pingurl.Replace("{%%time%%}", time);
 		pingurl = pingurl.Replace("{%%key%%}", key);		
 		pingurl = pingurl.Replace("{%%SIG%%}", shash);
 		
@@ -191,7 +193,7 @@ public class ManagePoints : MonoBehaviour
 
 	public void StorePoints(bool sync) {
 
-		if(textScorePoints == "0" || textScorePoints.Length == 0 && !sync) {
+		if((textScorePoints == "0" || textScorePoints.Length == 0) && !sync) {
 			return;
 		}
 
@@ -228,7 +230,7 @@ public class ManagePoints : MonoBehaviour
 				if (labelSyncString != null) labelSyncString(textSyncLabel);
 				return;
 				}
-			string curl = syncurl.Replace("{%%email%%}", textMailString);
+			string curl = syncurl.Replace("{%%email%%}", System.Uri.EscapeDataString(textMailString));
 			curl = curl.Replace("{%%sync%%}", candidate);
 			Sync(curl);
 
@@ -286,7 +288,7 @@ public class ManagePoints : MonoBehaviour
 
 	public void GetYourPoints2() {
 		try {
-			WWW www = new WWW(yourscoreurl + textMailString);
+			WWW www = new WWW(yourscoreurl + System.Uri.EscapeDataString(textMailString));
 			while (!www.isDone) new WaitForSeconds(0.1f);
 			Match m = Regex.Match(www.text, @"^YOUR:(.+)$");
 			if(m.Success) {

@@ -94,9 +94,9 @@ public class OtakuFigure : MonoBehaviour, IFigure
 
     private void PlayRightArmRandomAnimation()
     {
-        // Integer Random.Range excludes its upper bound, so this yields 1 to 5. Index 0 "Idle" is
+        // Integer Random.Range excludes its upper bound, so this yields 1 to 6. Index 0 "Idle" is
         // never chosen here; LateUpdate restores it.
-        randomArmAnimation = UnityEngine.Random.Range(1, rightArmAnimationName.Length - 1);
+        randomArmAnimation = UnityEngine.Random.Range(1, rightArmAnimationName.Length);
         rightArmAnimation.CrossFade(rightArmAnimationName[randomArmAnimation], 0.1f);
     }
 

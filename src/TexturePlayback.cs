@@ -173,7 +173,7 @@ public class TexturePlayback : MonoBehaviour
 			moviePath = Application.dataPath;
 			// Resolves to a Movies folder beside Assets, e.g. ".../Project/Assets" becomes
 			// ".../Project/Movies/Name.mp4".
-			moviePath = moviePath.Replace("Assets", "Movies");
+			moviePath = moviePath.Substring(0, moviePath.LastIndexOf("Assets")) + "Movies";
 			moviePath = moviePath + "/" + movieName + ".mp4";
 			
 		} else {
