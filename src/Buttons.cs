@@ -251,35 +251,35 @@ public class Buttons : MonoBehaviour {
             case 0:
                 break;
             case 1:
-                PlayerPrefs.SetInt("SceneToLoad", 2);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
                 break;
             case 2:
-                PlayerPrefs.SetInt("SceneToLoad", 4);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JamaicaVersus);
                 break;
             case 3:
-                PlayerPrefs.SetInt("SceneToLoad", 6);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WildWestVersus);
                 break;
             case 4:
-                PlayerPrefs.SetInt("SceneToLoad", 8);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.NewYorkVersus);
                 break;
             case 5:
-                PlayerPrefs.SetInt("SceneToLoad", 10);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JapanVersus);
                 break;
             case 6:
-                PlayerPrefs.SetInt("SceneToLoad", 12);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.MoscowVersus);
                 break;
             case 7:
-                PlayerPrefs.SetInt("SceneToLoad", 14);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.IrelandVersus);
                 break;
             case 8:
-                PlayerPrefs.SetInt("SceneToLoad", 16);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WarsawVersus);
                 break;
             case 9:
-                PlayerPrefs.SetInt("SceneToLoad", 18);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.Warsaw2Versus);
                 break;
         }
 
-        Application.LoadLevel(0);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     public void btnDiffNormal()
@@ -290,9 +290,9 @@ public class Buttons : MonoBehaviour {
 		
 		loading = true;
 		 
-        PlayerPrefs.SetInt("SceneToLoad", 2);
+        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
         PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Normal);
-        Application.LoadLevel(0);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     public void btnDiffHard()
@@ -301,9 +301,9 @@ public class Buttons : MonoBehaviour {
 		
 		loading = true;
         
-        PlayerPrefs.SetInt("SceneToLoad", 2);
+        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
         PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Hard);
-        Application.LoadLevel(0);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     public void btnDiffChopin()
@@ -312,9 +312,9 @@ public class Buttons : MonoBehaviour {
 		
 		loading = true;
 		
-        PlayerPrefs.SetInt("SceneToLoad", 2);
+        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
         PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Chopin);
-        Application.LoadLevel(0);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     

@@ -442,7 +442,7 @@ public class GameGUI : MonoBehaviour
 	{
 		// Scene index 19 in the full build and 5 in the demo are the final levels; past them the
 		// next scene falls back to 1.
-		if (!SceneLoader.isDemo && Application.loadedLevel < 19 || SceneLoader.isDemo && Application.loadedLevel < 5)
+		if (!SceneLoader.isDemo && Application.loadedLevel < (int)Enums.Stage.Warsaw2 || SceneLoader.isDemo && Application.loadedLevel < 5)
 		{
 			PlayerPrefs.SetInt("SceneToLoad",Application.loadedLevel+1);
 		}
@@ -482,7 +482,7 @@ public class GameGUI : MonoBehaviour
 		bool isSpacePressed = Input.GetKey(KeyCode.Space);
 		
 		//Display credits if last level is finished;
-		if (!SceneLoader.isDemo && Application.loadedLevel == 19 || SceneLoader.isDemo && Application.loadedLevel == 5)
+		if (!SceneLoader.isDemo && Application.loadedLevel == (int)Enums.Stage.Warsaw2 || SceneLoader.isDemo && Application.loadedLevel == 5)
 		{
 			TexturePlayback.Instance.PlayMovie(SceneLoader.isDemo ? "Buy" : "Credits");
 			// While the key stays held, the loop keeps waiting; only a fresh press after release
@@ -503,7 +503,7 @@ public class GameGUI : MonoBehaviour
 	{
 		// The bound here is 17, lower than the 19 used for SceneToLoad, so levels 17 and 18 return
 		// to the menu rather than the globe scene.
-		if (!SceneLoader.isDemo && Application.loadedLevel < 17 || SceneLoader.isDemo && Application.loadedLevel < 5)
+		if (!SceneLoader.isDemo && Application.loadedLevel < (int)Enums.Stage.Warsaw || SceneLoader.isDemo && Application.loadedLevel < 5)
 		{
 			Debug.Log ("NEXT LEVEL"); 
 			switch(Application.loadedLevelName)
@@ -540,7 +540,7 @@ public class GameGUI : MonoBehaviour
 		else
 		{
 			Debug.Log ("BACK TO MENU");
-			Application.LoadLevel(0);
+			Application.LoadLevel((int)Enums.Index.LevelSelector);
 		}
 	}
 	
@@ -550,7 +550,7 @@ public class GameGUI : MonoBehaviour
 		actionChoosen = true;
 		
 		PlayerPrefs.SetInt("SceneToLoad",Application.loadedLevel);
-		Application.LoadLevel(0);
+		Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 	
 	private void MainMenuButtonAction()
@@ -558,7 +558,7 @@ public class GameGUI : MonoBehaviour
 		if(actionChoosen) return;
 		actionChoosen = true;
 		
-		Application.LoadLevel(0);
+		Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 	#endregion
 	
@@ -634,7 +634,7 @@ public class GameGUI : MonoBehaviour
 	private void DisplayWinChopin(int id, object param)
 	{
 		// Scene 17 skips the win figure, the notification and the win sound.
-		if (Application.loadedLevel != 17)
+		if (Application.loadedLevel != (int)Enums.Stage.Warsaw)
 		{
 			winChopin.enabled = true;
 			winNotification.enabled = true;
@@ -692,7 +692,7 @@ public class GameGUI : MonoBehaviour
 				}
 				break;
 		}
-		if (Application.loadedLevel != 17)
+		if (Application.loadedLevel != (int)Enums.Stage.Warsaw)
 		{
 			NoteEmitter.Instance.musicAudioSource.PlayOneShot((Resources.Load("Sounds/SFX/Musicality",typeof(AudioClip))as AudioClip));
 		}

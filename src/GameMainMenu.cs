@@ -530,31 +530,31 @@ public class GameMainMenu : MonoBehaviour {
         {
             
             case ChapterButtons.France:
-                PlayerPrefs.SetInt("SceneToLoad", 2);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
                 break;
             case ChapterButtons.Jamaica:
-                PlayerPrefs.SetInt("SceneToLoad", 4);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JamaicaVersus);
                 break;
             case ChapterButtons.WildWest:
-                PlayerPrefs.SetInt("SceneToLoad", 6);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WildWestVersus);
                 break;
             case ChapterButtons.NewYork:
-                PlayerPrefs.SetInt("SceneToLoad", 8);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.NewYorkVersus);
                 break;
             case ChapterButtons.Japan:
-                PlayerPrefs.SetInt("SceneToLoad", 10);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JapanVersus);
                 break;
             case ChapterButtons.Moscow:
-                PlayerPrefs.SetInt("SceneToLoad", 12);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.MoscowVersus);
                 break;
             case ChapterButtons.Ireland:
-                PlayerPrefs.SetInt("SceneToLoad", 14);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.IrelandVersus);
                 break;
             case ChapterButtons.Warsaw1:
-                PlayerPrefs.SetInt("SceneToLoad", 16);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WarsawVersus);
                 break;
             case ChapterButtons.Warsaw2:
-                PlayerPrefs.SetInt("SceneToLoad", 18);
+                PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.Warsaw2Versus);
 
                 break;
             default:
@@ -563,7 +563,7 @@ public class GameMainMenu : MonoBehaviour {
         }
 
         // Scene 0 reads the SceneToLoad key, so the key must be set before this call.
-        Application.LoadLevel(0);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     void SetChapterButtons()
@@ -955,31 +955,31 @@ public class GameMainMenu : MonoBehaviour {
                 switch (levelToLoad)
                 {
                     case 1:
-                        PlayerPrefs.SetInt("SceneToLoad", 4);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JamaicaVersus);
                         break;
                     case 2:
-                        PlayerPrefs.SetInt("SceneToLoad", 6);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WildWestVersus);
                         break;
                     case 3:
-                        PlayerPrefs.SetInt("SceneToLoad", 8);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.NewYorkVersus);
                         break;
                     case 4:
-                        PlayerPrefs.SetInt("SceneToLoad", 10);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.JapanVersus);
                         break;
                     case 5:
-                        PlayerPrefs.SetInt("SceneToLoad", 12);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.MoscowVersus);
                         break;
                     case 6:
-                        PlayerPrefs.SetInt("SceneToLoad", 14);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.IrelandVersus);
                         break;
                     case 7:
-                        PlayerPrefs.SetInt("SceneToLoad", 16);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.WarsawVersus);
                         break;
                     case 8:
-                        PlayerPrefs.SetInt("SceneToLoad", 18);
+                        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.Warsaw2Versus);
                         break;
                 }
-                Application.LoadLevel(0);
+                Application.LoadLevel((int)Enums.Index.LevelSelector);
                 break;
             case PlayBoradButtons.Back:
                 DisplayMainBoard();
@@ -1039,16 +1039,16 @@ public class GameMainMenu : MonoBehaviour {
         switch(button)
         {
             case NewGameDifficultyBoardButtons.Easy:
-                PlayerPrefs.SetInt("Difficulty", 0);
+                PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Easy);
                 break;
             case NewGameDifficultyBoardButtons.Normal:
-                PlayerPrefs.SetInt("Difficulty", 1);
+                PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Normal);
                 break;
             case NewGameDifficultyBoardButtons.Hard:
-                PlayerPrefs.SetInt("Difficulty", 2);
+                PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Hard);
                 break;
             case NewGameDifficultyBoardButtons.Chopin:
-                PlayerPrefs.SetInt("Difficulty", 3);
+                PlayerPrefs.SetInt("Difficulty", (int)Enums.Difficulty.Chopin);
                 break;
             case NewGameDifficultyBoardButtons.Back:
                 DisplayPlayBoard();
@@ -1060,8 +1060,8 @@ public class GameMainMenu : MonoBehaviour {
 
         }
 
-        PlayerPrefs.SetInt("SceneToLoad", 2);
-        Application.LoadLevel(0);
+        PlayerPrefs.SetInt("SceneToLoad", (int)Enums.Stage.FranceVersus);
+        Application.LoadLevel((int)Enums.Index.LevelSelector);
     }
 
     // Movie Select

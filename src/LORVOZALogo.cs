@@ -34,6 +34,6 @@ public class LORVOZALogo : MonoBehaviour {
 		
 		TexturePlayback.Instance.StopMovie();
 		// Scene 0 loads in both cases, once the movie has been stopped.
-		Application.LoadLevel(0);
+		Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 }

@@ -346,7 +346,7 @@ public class Multiplayer : MonoBehaviour
 	public void MainMenuEscape()
 	{
 		PlayerPrefs.SetInt("SceneToLoad",1);
-			Application.LoadLevel(0);
+			Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 
 	void OnDisconnectedFromServer(NetworkDisconnection info) 

@@ -136,7 +136,7 @@ public class VersusAnimation : MonoBehaviour {
 	private void LoadStage(int id, object param) {
 		// Stores the index of the scene after this one, then always loads scene 0.
 		PlayerPrefs.SetInt("SceneToLoad", Application.loadedLevel + 1);
-		Application.LoadLevel(0);
+		Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 	
 	private void LateUpdate() {
