@@ -658,7 +658,7 @@ public class GameGUI : MonoBehaviour
 		winTotalScoreSprite.Text = "Total Score: " + (Mathf.RoundToInt(totalScore * totalScoreMultiplier[(Enums.Difficulty)PlayerPrefs.GetInt("Difficulty")])).ToString();
 		// releasedNoteAmount of zero gives a float division by zero, so the shown accuracy is not
 		// a number rather than an exception.
-		winAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/(float)releasedNoteAmount)*100f).ToString();
+		winAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/releasedNoteAmount)*100f).ToString();
 		winComboAmount.Text = "Combo Amount: " + bonusAmount.ToString();
 		
 		switch ((Enums.Difficulty)PlayerPrefs.GetInt("Difficulty"))
@@ -674,7 +674,7 @@ public class GameGUI : MonoBehaviour
 				{
 					// Stars use the raw totalScore, not the difficulty-multiplied value shown as
 					// Total Score.
-					if ((((float)totalScore)/((float)maxNormalScore))*100f >= rankPercent[i])
+					if ((((float)totalScore)/maxNormalScore)*100f >= rankPercent[i])
 					{
 						winPopupStars[i].enabled = true;
 					}
@@ -685,7 +685,7 @@ public class GameGUI : MonoBehaviour
 			default:
 				for (int i = 0; i < losePopupStars.Length; i++)
 				{
-					if ((((float)totalScore)/((float)maxHardScore))*100f >= rankPercent[i])
+					if ((((float)totalScore)/maxHardScore)*100f >= rankPercent[i])
 					{
 						winPopupStars[i].enabled = true;
 					}
@@ -716,7 +716,7 @@ public class GameGUI : MonoBehaviour
 		playPauseButton.gameObject.SetActiveRecursively(false);
 		
 		loseTotalScoreSprite.Text = "Total Score: " + (Mathf.RoundToInt(totalScore * totalScoreMultiplier[(Enums.Difficulty)PlayerPrefs.GetInt("Difficulty")])).ToString();
-		loseAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/(float)releasedNoteAmount)*100f).ToString();
+		loseAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/releasedNoteAmount)*100f).ToString();
 		loseComboAmount.Text = "Combo Amount: " + bonusAmount.ToString();
 
 		switch ((Enums.Difficulty)PlayerPrefs.GetInt("Difficulty"))
@@ -725,7 +725,7 @@ public class GameGUI : MonoBehaviour
 			case Enums.Difficulty.Normal:
 				for (int i = 0; i < losePopupStars.Length; i++)
 				{
-					if ((((float)totalScore)/((float)maxNormalScore))*100f >= rankPercent[i])
+					if ((((float)totalScore)/maxNormalScore)*100f >= rankPercent[i])
 					{
 						losePopupStars[i].enabled = true;
 					}
@@ -735,7 +735,7 @@ public class GameGUI : MonoBehaviour
 			default:
 				for (int i = 0; i < losePopupStars.Length; i++)
 				{
-					if ((((float)totalScore)/((float)maxHardScore))*100f >= rankPercent[i])
+					if ((((float)totalScore)/maxHardScore)*100f >= rankPercent[i])
 					{
 						losePopupStars[i].enabled = true;
 					}

@@ -238,8 +238,7 @@ public class ManagePoints : MonoBehaviour
 	}
 
 	string[] splitKey(string str) {
-		string[] split = str.Split(new char[] { ':' });
-		return split;
+		return str.Split(new char[] { ':' });
 		}
 	
 	bool VerifyStorePoints(string HK, string HV) {

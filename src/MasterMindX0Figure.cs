@@ -129,8 +129,7 @@ public class MasterMindX0Figure : MonoBehaviour, IFigure
 		Hits[currentHit].gameObject.SetActiveRecursively(true);
 		Hits[currentHit].animation.Play();
 
-		float wait = Hits[currentHit].animation.clip.length;
-		Invoke("HideCurrentHit", wait);
+		Invoke("HideCurrentHit", Hits[currentHit].animation.clip.length);
 
 		return Hits[currentHit].animation.clip.length;
 	}
