@@ -86,7 +86,7 @@ public class GameGUI : MonoBehaviour
 	public SpriteText   loseComboAmount;
 	
 	private int releasedNoteAmount = 0;
-	private int caughtNotAmount    = 0;
+	private int caughtNoteAmount   = 0;
 	private int bonusAmount        = 0;
 	
 	public int maxNormalScore = 300000;
@@ -262,7 +262,7 @@ public class GameGUI : MonoBehaviour
 	
 	public void IncreaseCaughtNoteAmount()
 	{
-		caughtNotAmount++;
+		caughtNoteAmount++;
 	}
 	
 	public void IncreaseBonusAmount()
@@ -658,7 +658,7 @@ public class GameGUI : MonoBehaviour
 		winTotalScoreSprite.Text = "Total Score: " + (Mathf.RoundToInt(totalScore * totalScoreMultiplier[(Enums.Difficulty)PlayerPrefs.GetInt("Difficulty")])).ToString();
 		// releasedNoteAmount of zero gives a float division by zero, so the shown accuracy is not
 		// a number rather than an exception.
-		winAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/releasedNoteAmount)*100f).ToString();
+		winAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNoteAmount/releasedNoteAmount)*100f).ToString();
 		winComboAmount.Text = "Combo Amount: " + bonusAmount.ToString();
 		
 		switch ((Enums.Difficulty)PlayerPrefs.GetInt("Difficulty"))
@@ -716,7 +716,7 @@ public class GameGUI : MonoBehaviour
 		playPauseButton.gameObject.SetActiveRecursively(false);
 		
 		loseTotalScoreSprite.Text = "Total Score: " + (Mathf.RoundToInt(totalScore * totalScoreMultiplier[(Enums.Difficulty)PlayerPrefs.GetInt("Difficulty")])).ToString();
-		loseAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNotAmount/releasedNoteAmount)*100f).ToString();
+		loseAccuracy.Text = "Accuracy: " + Mathf.RoundToInt(((float)caughtNoteAmount/releasedNoteAmount)*100f).ToString();
 		loseComboAmount.Text = "Combo Amount: " + bonusAmount.ToString();
 
 		switch ((Enums.Difficulty)PlayerPrefs.GetInt("Difficulty"))

@@ -266,15 +266,15 @@ public class ManagePoints : MonoBehaviour
 			Match m = Regex.Match(www.text, @"^TOP\|(.+)$");
 			if(m.Success) {		
 				string[] values = m.Groups[1].Value.Split(new char[] { ';' });
-				string text = string.Empty;
+				string ranking = string.Empty;
 				for(int i=0;i<values.Length;i++) {
-					text += (i+1) + ((i+1)<10 ? ".  " : ". ") + values[i].Split(new char[] { ':' })[1];
+					ranking += (i+1) + ((i+1)<10 ? ".  " : ". ") + values[i].Split(new char[] { ':' })[1];
 					if(MailBlocker && values[i].Split(new char[] { ':' })[0] == md5(textMailString)) {
-						text += " <- Your score!";
+						ranking += " <- Your score!";
 					}
-					text += "\n";
+					ranking += "\n";
 				}
-				textTopScore = text;
+				textTopScore = ranking;
 			} else {
 				textTopScore = Comments(3);
 			}

@@ -57,7 +57,7 @@ public class Multiplayer : MonoBehaviour
     /// Scene build index of the main menu. It is compared with Application.loadedLevel to decide
     /// between clearing labels and escaping back to the menu.
     /// </summary>
-    private int nameMainMenu=1;
+    private int mainMenuIndex=1;
     
     private string notConnected = "Not connected";
     private string connecting = "Connecting...";
@@ -178,14 +178,14 @@ public class Multiplayer : MonoBehaviour
     
     public void Disconnect()
     {
-        if(Application.loadedLevel == nameMainMenu)
+        if(Application.loadedLevel == mainMenuIndex)
         {
             AdditionalMultiplayerLabel.Text= MultiplayerLabel.Text = string.Empty;   
         }
         // Waits up to 200 ms to notify the other peer before closing.
         Network.Disconnect(200);
         SetPlayerActive(false);
-        if(Application.loadedLevel != nameMainMenu)
+        if(Application.loadedLevel != mainMenuIndex)
         {
             MainMenuEscape();   
         }
@@ -320,13 +320,13 @@ public class Multiplayer : MonoBehaviour
 		Network.RemoveRPCs(player);
 		Network.DestroyPlayerObjects(player);
 		Disconnect();
-		if(Application.loadedLevel!=nameMainMenu)
+		if(Application.loadedLevel!=mainMenuIndex)
 		{
 			MainMenuEscape();
 		}
 		CreateServer();
 		
-		if(Application.loadedLevel==nameMainMenu)
+		if(Application.loadedLevel==mainMenuIndex)
 		{
 			if(isServer())
 			{
@@ -345,17 +345,17 @@ public class Multiplayer : MonoBehaviour
 	/// </summary>
 	public void MainMenuEscape()
 	{
-		PlayerPrefs.SetInt("SceneToLoad",1);
+		PlayerPrefs.SetInt("SceneToLoad",mainMenuIndex);
 			Application.LoadLevel((int)Enums.Index.LevelSelector);
 	}
 
 	void OnDisconnectedFromServer(NetworkDisconnection info) 
 	{
-       if(Application.loadedLevel == nameMainMenu)
+       if(Application.loadedLevel == mainMenuIndex)
 		{
 			MultiplayerLabel.Text = disconnected;
 		}
-		if(Application.loadedLevel!=nameMainMenu)
+		if(Application.loadedLevel!=mainMenuIndex)
 		{
 			MainMenuEscape();
 		}
