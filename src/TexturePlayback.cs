@@ -18,8 +18,8 @@ public class TexturePlayback : MonoBehaviour
 	public int movieWidth	   = 1280;
 	public int movieHeight	  = 720;
 	/// <summary>
-	/// Consumed only by the UnityQTPlayback branch in Start, where these sizes become the
-	/// material's texture scale.
+	/// Used only by the UnityQTPlayback path: Start makes these sizes the material's texture
+	/// scale, and PlayUnityQTMovie the size of the texture it makes.
 	/// </summary>
 	public int textureWidth	  = 2048;	// Next higher power of two of movieWidth,
 	public int textureHeight	 = 1024;	// movieHeight respectively.

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The level jobs of #4 on France (scene 3) and its versus scene. Times are from the level's load:
+// The README's level jobs on France (scene 3) and its versus scene. Times are from the level's load:
 // the chart starts 1 s after it, and a note released at chart time c is in its Perfect zone at c + 2.62 s.
 public class LevelJobTests
 {
