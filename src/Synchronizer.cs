@@ -46,8 +46,9 @@ public class Synchronizer : MonoBehaviour
     void Update()
     {
         // A gap under 0.05 s, about three frames, is left alone: the two clocks are hardly ever
-        // exactly equal, and re-seeking the music every frame would make it stutter.
-        if (sync && Mathf.Abs(noteEmitterAnimation[noteEmitterAnimationName].time - musicAudioSource.time) > 0.05f)
+        // exactly equal, and re-seeking the music every frame would make it stutter. Once the chart
+        // has ended, the music is left to play out its last frames.
+        if (sync && noteEmitterAnimation.IsPlaying(noteEmitterAnimationName) && Mathf.Abs(noteEmitterAnimation[noteEmitterAnimationName].time - musicAudioSource.time) > 0.05f)
         {
             Debug.Log("Sync");
             // Moves the music a deltaTime fraction of the gap toward the animation each frame. At

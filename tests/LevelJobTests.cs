@@ -222,5 +222,14 @@ public class LevelJobTests
         music.time += 1;
         Game.Wait(1);
         Assert.InRange(music.time - chart.time, 0.2f, 0.5f);
+
+        Steps.Key("F2"); // ten times speed puts the chart ahead; once it has ended, the music is left to end
+        Game.Wait(1.5f);
+        Steps.Key("F2");
+        Assert.True(Steps.Until(() => !Game.Find<NoteEmitter>().animation.IsPlaying("HardMusicEvents"), 200));
+        int syncs = Count("Sync");
+        Game.Wait(3);
+        Assert.Equal(syncs, Count("Sync"));
+        Assert.False(music.isPlaying);
     }
 }
